@@ -5,7 +5,6 @@ using System.Text;
 
 using System.Runtime.InteropServices;
 using System.Diagnostics;
-using DORNEFEN.Data.Base;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Runtime;
@@ -13,7 +12,6 @@ using DORNEFEN.Core.Extensions;
 using Timer = System.Threading.Timer;
 using Microsoft.Extensions.Logging;
 using DORNEFEN.Interfaces;
-using DORNEFEN.Settings;
 using System.Resources;
 using System.Text.RegularExpressions;
 

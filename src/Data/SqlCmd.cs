@@ -1,5 +1,4 @@
 using Microsoft.Data.SqlClient;
-using DORNEFEN.Core.Converters;
 using DORNEFEN.Core.Helpers;
 using System;
 using System.Collections.Generic;

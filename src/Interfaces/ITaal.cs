@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using DORNEFEN.Core.Extensions;
-using DORNEFEN.Core.Mvvm;
 using System.Collections.Concurrent;
 
 namespace DORNEFEN.Interfaces

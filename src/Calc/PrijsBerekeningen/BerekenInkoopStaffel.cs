@@ -1,6 +1,5 @@
 using System.Text;
 using DORNEFEN.Base;
-using DORNEFEN.Boss.Objects;
 using DORNEFEN.Core;
 
 namespace DORNEFEN.Calc.PrijsBerekeningen
