@@ -8,15 +8,14 @@ namespace DORNEFEN.Data
     { 
         /// <summary>
         /// Writes private static fields of TransactionManager through reflection. This raises the
-        /// machine-wide ceiling that System.Transactions applies to every scope timeout. If either
-        /// field is missing from the runtime, GetField returns null and SetValue throws
-        /// NullReferenceException.
+        /// machine-wide ceiling that System.Transactions applies to every scope timeout. The field
+        /// names are those of .NET's TransactionManager.
         /// </summary>
         public static void OverrideMaximumTimeout(TimeSpan timeout)
         {
             var managerType = typeof(TransactionManager);
-            var cachedMaxTimeoutField = managerType.GetField("_cachedMaxTimeout", BindingFlags.Static | BindingFlags.NonPublic);
-            var maximumTimeoutField = managerType.GetField("_maximumTimeout", BindingFlags.Static | BindingFlags.NonPublic);
+            var cachedMaxTimeoutField = managerType.GetField("s_cachedMaxTimeout", BindingFlags.Static | BindingFlags.NonPublic);
+            var maximumTimeoutField = managerType.GetField("s_maximumTimeout", BindingFlags.Static | BindingFlags.NonPublic);
 
             // Marking the cached flag true keeps the manager from reloading its configured maximum
             // and overwriting the value set next.
