@@ -359,7 +359,7 @@ namespace DORNEFEN.Data
             // name. Both must be set in sGlobals first.
             string sCurrentAdmin = sGlobals.gm_ArchdbPrefix + sGlobals.gm_CurrentAdmin;
             // Leaves the archive untouched when no database of that name exists.
-            if (ExecuteScalar<Int16>("SELECT DB_ID(?)", sCurrentAdmin) == 0)
+            if (ExecuteScalar<int>("SELECT DB_ID(?)", sCurrentAdmin) == 0)
                 return;
             string srSyncArchiveSchema = File.ReadAllText(sGlobals.gm_AppPath + "\\sql\\SyncArchiveSchema.sql");
             using (var cmd = CreateCommand())
