@@ -9,6 +9,9 @@
 //   WITH(NOLOCK)               -> dropped
 //   ISNULL(a, b)               -> IFNULL(a, b)
 //   GETDATE()                  -> local time as text 'yyyy-MM-dd HH:mm:ss.fff'
+//   CONVERT(datetime, x, style) -> x as text 'yyyy-MM-dd HH:mm:ss.fff'
+//   CREATE/ALTER TABLE          -> text columns get COLLATE NOCASE (SQL Server compares
+//                                 without regard to case)
 //   BEGIN/COMMIT/ROLLBACK TRAN -> ... TRANSACTION
 //   [Db].dbo.T, Db.dbo.T       -> [Db].T, the file Db.db ATTACHed under that name on first use
 //                                 (main.T for the login's own database)
@@ -164,7 +167,7 @@ namespace DORNEFEN.Stubs.SqlServer
         }
 
         /// <summary>The reset-connection flag: an open transaction is rolled back.</summary>
-        public void Reset(TdsWriter w)
+        public void Reset()
         {
             if (InTransaction)
             {
@@ -379,7 +382,8 @@ namespace DORNEFEN.Stubs.SqlServer
         /// Converts a column's values to its type. A declared type that the values do not fit
         /// gives way to the type the values have, as for an expression column: integers that
         /// fit in 32 bits are int (as COUNT on SQL Server), larger ones bigint, reals float,
-        /// text nvarchar, blobs varbinary, and a column of only NULLs int.
+        /// text in the stand-in's date form datetime, other text nvarchar, blobs varbinary,
+        /// and a column of only NULLs int.
         /// </summary>
         private static void FitColumn(Column col, List<object[]> rows, int i)
         {
@@ -410,7 +414,11 @@ namespace DORNEFEN.Stubs.SqlServer
             }
 
             var present = rows.Select(r => r[i]).Where(v => v != null).ToList();
-            if (present.Any(v => v is string))
+            if (present.Count > 0 && present.All(v => v is string t && Regex.IsMatch(t, @"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d(\.\d{1,7})?$")))
+            {
+                col.Kind = ColumnKind.DateTime;
+            }
+            else if (present.Any(v => v is string))
             {
                 col.Kind = ColumnKind.NVarChar;
                 col.Length = 4000;
@@ -549,6 +557,12 @@ namespace DORNEFEN.Stubs.SqlServer
             text = Regex.Replace(text, @"\bISNULL\s*\(", "IFNULL(", Ci);
             text = Regex.Replace(text, @"\(\s*MAX\s*\)", "(2147483647)", Ci);
             text = Regex.Replace(text, @"\bGETDATE\s*\(\s*\)", "(strftime('%Y-%m-%d %H:%M:%f','now','localtime'))", Ci);
+            text = Regex.Replace(text, @"\bCONVERT\s*\(\s*datetime\s*,\s*([^,()]+?)\s*(?:,\s*\d+\s*)?\)", "strftime('%Y-%m-%d %H:%M:%f',$1)", Ci);
+            if (Regex.IsMatch(text, @"\b(CREATE|ALTER)\s+TABLE\b", Ci))
+            {
+                // Text columns compare without regard to case, as in SQL Server's default collation.
+                text = Regex.Replace(text, @"(?<=[\w\]""]\s+)(N?VARCHAR|N?CHAR|N?TEXT|SYSNAME)\b(\s*\(\s*\d+\s*\))?", "$0 COLLATE NOCASE", Ci);
+            }
             text = Regex.Replace(text, @"\b(BEGIN|COMMIT|ROLLBACK)\s+TRAN\b", "$1 TRANSACTION", Ci);
             text = Regex.Replace(text, @"(\[[^\]\[]+\]|\b[A-Za-z_][A-Za-z0-9_]*)\s*\.\s*(?:\[dbo\]|dbo)\s*\.", m => SchemaFor(m.Groups[1].Value) + ".", Ci);
             text = Regex.Replace(text, @"(?:\[dbo\]|\bdbo)\s*\.", "", Ci);

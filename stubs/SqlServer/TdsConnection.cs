@@ -243,10 +243,14 @@ namespace DORNEFEN.Stubs.SqlServer
             }
 
             var w = new TdsWriter();
-            if ((status & 0x08) != 0)
+            if ((status & 0x18) != 0)
             {
-                // Reset connection, as sp_reset_connection: an open transaction is rolled back.
-                m_Engine.Reset(w);
+                // Reset connection, as sp_reset_connection: an open transaction is rolled back,
+                // unless the client asks to keep it (0x10).
+                if ((status & 0x08) != 0)
+                {
+                    m_Engine.Reset();
+                }
                 w.EnvChange(18, Array.Empty<byte>(), Array.Empty<byte>());
             }
 
