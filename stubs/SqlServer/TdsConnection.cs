@@ -192,42 +192,47 @@ namespace DORNEFEN.Stubs.SqlServer
             m_Net.Write(packet, 0, packet.Length);
         }
 
-        /// <summary>Sends one message, cut into packets of the agreed size.</summary>
-        private void Send(Session session, byte type, byte[] message)
+        /// <summary>Sends one message, cut into packets of the agreed size and at the writer's breaks.</summary>
+        private void Send(Session session, byte type, TdsWriter w)
         {
-            int room = m_PacketSize - 8;
+            byte[] message = w.ToArray();
+            var ends = new List<int>(w.Breaks) { message.Length };
             int offset = 0;
             byte packetId = 1;
-            do
+            foreach (int end in ends)
             {
-                int count = Math.Min(room, message.Length - offset);
-                bool last = offset + count >= message.Length;
-                var packet = new byte[8 + count];
-                packet[0] = type;
-                packet[1] = (byte)(last ? 0x01 : 0x00);
-                packet[2] = (byte)((8 + count) >> 8);
-                packet[3] = (byte)(8 + count);
-                packet[4] = (byte)(m_Spid >> 8);
-                packet[5] = (byte)m_Spid;
-                packet[6] = packetId++;
-                Array.Copy(message, offset, packet, 8, count);
-                if (session.Id >= 0)
+                do
                 {
-                    SendSmp(session, 0x08, packet);
+                    int count = Math.Min(m_PacketSize - 8, end - offset);
+                    bool last = offset + count >= message.Length;
+                    var packet = new byte[8 + count];
+                    packet[0] = type;
+                    packet[1] = (byte)(last ? 0x01 : 0x00);
+                    packet[2] = (byte)((8 + count) >> 8);
+                    packet[3] = (byte)(8 + count);
+                    packet[4] = (byte)(m_Spid >> 8);
+                    packet[5] = (byte)m_Spid;
+                    packet[6] = packetId++;
+                    Array.Copy(message, offset, packet, 8, count);
+                    if (session.Id >= 0)
+                    {
+                        SendSmp(session, 0x08, packet);
+                    }
+                    else
+                    {
+                        m_Net.Write(packet, 0, packet.Length);
+                    }
+                    offset += count;
                 }
-                else
-                {
-                    m_Net.Write(packet, 0, packet.Length);
-                }
-                offset += count;
+                while (offset < end);
             }
-            while (offset < message.Length);
             m_Net.Flush();
         }
         #endregion
 
         private bool Handle(Session session, byte type, byte status, byte[] data)
         {
+
             switch (type)
             {
                 case PreLogin:
@@ -242,7 +247,7 @@ namespace DORNEFEN.Stubs.SqlServer
                 return false;
             }
 
-            var w = new TdsWriter();
+            var w = new TdsWriter(m_PacketSize - 8);
             if ((status & 0x18) != 0)
             {
                 // Reset connection, as sp_reset_connection: an open transaction is rolled back,
@@ -277,11 +282,11 @@ namespace DORNEFEN.Stubs.SqlServer
                     w.Done(TdsWriter.DoneToken, TdsWriter.DoneError, 0, 0);
                     break;
             }
-            Send(session, Reply, w.ToArray());
+            Send(session, Reply, w);
             return true;
         }
 
-        private byte[] PreLoginAnswer(byte[] request)
+        private TdsWriter PreLoginAnswer(byte[] request)
         {
             // Option tokens: version, encryption (not supported), instance, thread id, MARS.
             byte mars = 0;
@@ -319,7 +324,7 @@ namespace DORNEFEN.Stubs.SqlServer
             {
                 w.Bytes(value);
             }
-            return w.ToArray();
+            return w;
         }
 
         private bool DoLogin(Session session, byte[] data)
@@ -335,7 +340,7 @@ namespace DORNEFEN.Stubs.SqlServer
             {
                 w.Error(18456, 1, 14, "Login failed for user '" + user + "'.");
                 w.Done(TdsWriter.DoneToken, TdsWriter.DoneError, 0, 0);
-                Send(session, Reply, w.ToArray());
+                Send(session, Reply, w);
                 return false;
             }
 
@@ -354,7 +359,7 @@ namespace DORNEFEN.Stubs.SqlServer
                 w.Error(4060, 1, 11, "Cannot open database \"" + database + "\" requested by the login. The login failed.");
                 w.Error(18456, 1, 14, "Login failed for user '" + user + "'.");
                 w.Done(TdsWriter.DoneToken, TdsWriter.DoneError, 0, 0);
-                Send(session, Reply, w.ToArray());
+                Send(session, Reply, w);
                 return false;
             }
             database = Path.GetFileNameWithoutExtension(file);
@@ -375,7 +380,7 @@ namespace DORNEFEN.Stubs.SqlServer
             w.U16(ack.Length);
             w.Bytes(ack.ToArray());
             w.Done(TdsWriter.DoneToken, 0, 0, 0);
-            Send(session, Reply, w.ToArray());
+            Send(session, Reply, w);
             return true;
         }
 

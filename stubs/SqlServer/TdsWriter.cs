@@ -38,6 +38,29 @@ namespace DORNEFEN.Stubs.SqlServer
         public const ushort DoneAttention = 0x20;
 
         private readonly MemoryStream m_Buffer = new MemoryStream();
+        private readonly int m_Room;
+
+        /// <summary>room: the data bytes of one packet, so that long values can be laid out along packets.</summary>
+        public TdsWriter(int room = int.MaxValue)
+        {
+            m_Room = room;
+        }
+
+        /// <summary>Places where a packet ends early, so that no PLP chunk length crosses a packet boundary.</summary>
+        public List<int> Breaks { get; } = new List<int>();
+
+        private int Available
+        {
+            get { return m_Room - (Length - (Breaks.Count > 0 ? Breaks[^1] : 0)) % m_Room; }
+        }
+
+        private void BreakIfLess(int needed)
+        {
+            if (Available < needed)
+            {
+                Breaks.Add(Length);
+            }
+        }
 
         public byte[] ToArray()
         {
@@ -282,13 +305,20 @@ namespace DORNEFEN.Stubs.SqlServer
                     }
                     else
                     {
-                        // Partially length-prefixed: total length, one chunk, terminator.
+                        // Partially length-prefixed: total length, chunks, terminator. As SQL
+                        // Server does, each chunk ends where its packet ends (SqlClient misreads
+                        // a chunk length that is cut by a packet boundary).
+                        BreakIfLess(14);
                         U64(data.Length);
-                        if (data.Length > 0)
+                        for (int offset = 0; offset < data.Length;)
                         {
-                            U32(data.Length);
-                            Bytes(data);
+                            BreakIfLess(6);
+                            int chunk = Math.Min(data.Length - offset, (Available - 4) & ~1);
+                            U32(chunk);
+                            m_Buffer.Write(data, offset, chunk);
+                            offset += chunk;
                         }
+                        BreakIfLess(4);
                         U32(0);
                     }
                     break;
