@@ -287,7 +287,7 @@ namespace DORNEFEN.Stubs.SqlServer
                 Column col = null;
                 if (!string.IsNullOrEmpty(table))
                 {
-                    string declared = DeclaredType(info["BaseSchemaName"] as string, table, info["BaseColumnName"] as string);
+                    string declared = DeclaredType(info["BaseCatalogName"] as string, table, info["BaseColumnName"] as string);
                     col = FromDeclared(declared ?? reader.GetDataTypeName(i));
                 }
                 col ??= new Column { Kind = (ColumnKind)(-1) };
