@@ -121,7 +121,7 @@ namespace DORNEFEN.Stubs.SqlServer
             w.EnvChange((byte)(commit ? 9 : 10), Array.Empty<byte>(), m_Descriptor);
         }
 
-        /// <summary>A transaction manager request: begin, commit, rollback or save.</summary>
+        /// <summary>A transaction manager request: begin, commit or rollback (savepoints are not handled).</summary>
         public void TransactionRequest(TdsReader r, TdsWriter w)
         {
             try
@@ -135,22 +135,14 @@ namespace DORNEFEN.Stubs.SqlServer
                         Begin(w);
                         break;
                     case 7:   // TM_COMMIT_XACT: name, flags, [isolation level, name]
-                    case 8:   // TM_ROLLBACK_XACT
-                        string name = r.BVarChar();
+                    case 8:   // TM_ROLLBACK_XACT: name, flags, [isolation level, name]
+                        r.BVarChar();
                         int flags = r.U8();
-                        if (request == 8 && name.Length > 0)
-                        {
-                            Run("ROLLBACK TO \"" + name.Replace("\"", "\"\"") + "\"", null);
-                            break;
-                        }
                         End(w, request == 7);
                         if ((flags & 1) != 0)
                         {
                             Begin(w);
                         }
-                        break;
-                    case 9:   // TM_SAVE_XACT: name
-                        Run("SAVEPOINT \"" + r.BVarChar().Replace("\"", "\"\"") + "\"", null);
                         break;
                     default:
                         w.Error(50000, 1, 16, "The stand-in does not handle transaction manager request " + request + ".");
@@ -328,54 +320,37 @@ namespace DORNEFEN.Stubs.SqlServer
             return cmd.ExecuteScalar() as string;
         }
 
-        /// <summary>The SQL Server type of a declared column type; null when unknown (then the values decide).</summary>
+        private static readonly Dictionary<string, ColumnKind> s_Kinds = new Dictionary<string, ColumnKind>(StringComparer.OrdinalIgnoreCase)
+        {
+            ["INT"] = ColumnKind.Int, ["INTEGER"] = ColumnKind.Int, ["BIGINT"] = ColumnKind.BigInt,
+            ["SMALLINT"] = ColumnKind.SmallInt, ["TINYINT"] = ColumnKind.TinyInt, ["BIT"] = ColumnKind.Bit,
+            ["FLOAT"] = ColumnKind.Float, ["REAL"] = ColumnKind.Float, ["DOUBLE"] = ColumnKind.Float,
+            ["DECIMAL"] = ColumnKind.Decimal, ["NUMERIC"] = ColumnKind.Decimal, ["MONEY"] = ColumnKind.Decimal,
+            ["UNIQUEIDENTIFIER"] = ColumnKind.Guid, ["DATE"] = ColumnKind.DateTime, ["DATETIME"] = ColumnKind.DateTime,
+            ["DATETIME2"] = ColumnKind.DateTime, ["SMALLDATETIME"] = ColumnKind.DateTime,
+            ["NVARCHAR"] = ColumnKind.NVarChar, ["VARCHAR"] = ColumnKind.NVarChar, ["NCHAR"] = ColumnKind.NVarChar,
+            ["CHAR"] = ColumnKind.NVarChar, ["TEXT"] = ColumnKind.NVarChar, ["NTEXT"] = ColumnKind.NVarChar,
+            ["VARBINARY"] = ColumnKind.VarBinary, ["BINARY"] = ColumnKind.VarBinary, ["IMAGE"] = ColumnKind.VarBinary,
+            ["BLOB"] = ColumnKind.VarBinary
+        };
+
+        /// <summary>The SQL Server type of a declared column type, as 'DECIMAL(18,4)'; null when unknown (then the values decide).</summary>
         private static Column FromDeclared(string declared)
         {
-            Match m = Regex.Match(declared ?? "", @"^\s*\[?([A-Za-z0-9_]+)\]?[^(]*(?:\(\s*(\w+)\s*(?:,\s*(\d+)\s*)?\))?");
-            string name = m.Groups[1].Value.ToUpperInvariant();
-            string first = m.Groups[2].Value;
-            int length = first.Length == 0 || first.Equals("MAX", StringComparison.OrdinalIgnoreCase) ? -1 : int.Parse(first);
-            switch (name)
+            Match m = Regex.Match(declared ?? "", @"^\s*([A-Za-z0-9_]+)[^(]*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?");
+            if (!s_Kinds.TryGetValue(m.Groups[1].Value, out ColumnKind kind))
             {
-                case "INT":
-                case "INTEGER":
-                    return new Column { Kind = ColumnKind.Int };
-                case "BIGINT": return new Column { Kind = ColumnKind.BigInt };
-                case "SMALLINT": return new Column { Kind = ColumnKind.SmallInt };
-                case "TINYINT": return new Column { Kind = ColumnKind.TinyInt };
-                case "BIT": return new Column { Kind = ColumnKind.Bit };
-                case "FLOAT":
-                case "REAL":
-                case "DOUBLE":
-                    return new Column { Kind = ColumnKind.Float };
-                case "DECIMAL":
-                case "NUMERIC":
-                    int scale = m.Groups[3].Success ? int.Parse(m.Groups[3].Value) : 0;
-                    return new Column { Kind = ColumnKind.Decimal, Precision = (byte)(length < 0 ? 18 : Math.Clamp(length, 1, 38)), Scale = (byte)Math.Clamp(scale, 0, 38) };
-                case "MONEY": return new Column { Kind = ColumnKind.Decimal, Precision = 19, Scale = 4 };
-                case "SMALLMONEY": return new Column { Kind = ColumnKind.Decimal, Precision = 10, Scale = 4 };
-                case "UNIQUEIDENTIFIER": return new Column { Kind = ColumnKind.Guid };
-                case "DATE":
-                case "DATETIME":
-                case "DATETIME2":
-                case "SMALLDATETIME":
-                    return new Column { Kind = ColumnKind.DateTime };
-                case "NVARCHAR":
-                case "VARCHAR":
-                case "NCHAR":
-                case "CHAR":
-                case "TEXT":
-                case "NTEXT":
-                case "SYSNAME":
-                case "XML":
-                    return new Column { Kind = ColumnKind.NVarChar, Length = length > 4000 ? -1 : length };
-                case "VARBINARY":
-                case "BINARY":
-                case "IMAGE":
-                case "BLOB":
-                    return new Column { Kind = ColumnKind.VarBinary, Length = length > 8000 ? -1 : length };
+                return null;
             }
-            return null;
+            int length = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : -1;
+            var col = new Column { Kind = kind, Length = length > (kind == ColumnKind.NVarChar ? 4000 : 8000) ? -1 : length };
+            if (kind == ColumnKind.Decimal)
+            {
+                bool money = m.Groups[1].Value.Equals("MONEY", StringComparison.OrdinalIgnoreCase);
+                col.Precision = (byte)(money ? 19 : length < 0 ? 18 : Math.Clamp(length, 1, 38));
+                col.Scale = (byte)(money ? 4 : m.Groups[3].Success ? Math.Clamp(int.Parse(m.Groups[3].Value), 0, col.Precision) : 0);
+            }
+            return col;
         }
 
         /// <summary>
