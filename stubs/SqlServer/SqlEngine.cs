@@ -4,21 +4,21 @@
 // row counts, errors and transaction changes into TDS tokens.
 //
 // T-SQL mappings (outside string literals; comments are dropped):
-//   N'text'                    -> 'text'
-//   type(MAX)                  -> type(2147483647), read back as MAX
-//   WITH(NOLOCK)               -> dropped
-//   ISNULL(a, b)               -> IFNULL(a, b)
-//   GETDATE()                  -> local time as text 'yyyy-MM-dd HH:mm:ss.fff'
-//   CONVERT(datetime, x, style) -> x as text 'yyyy-MM-dd HH:mm:ss.fff'
-//   CREATE/ALTER TABLE          -> text columns get COLLATE NOCASE (SQL Server compares
-//                                 without regard to case)
-//   BEGIN/COMMIT/ROLLBACK TRAN -> ... TRANSACTION
-//   [Db].dbo.T, Db.dbo.T       -> [Db].T, the file Db.db ATTACHed under that name on first use
-//                                 (main.T for the login's own database)
-//   dbo.T, [dbo].T             -> T
-//   DB_ID(name), DB_ID()       -> SQLite function: an int id, NULL when no such database file
-//   NEWID()                    -> SQLite function: a new GUID as text
-//   CREATE DATABASE name       -> creates the empty file name.db
+//   N'text'                      -> 'text'
+//   type(MAX)                    -> type(2147483647), read back as MAX
+//   WITH(NOLOCK)                 -> dropped
+//   ISNULL(a, b)                 -> IFNULL(a, b)
+//   GETDATE()                    -> local time as text 'yyyy-MM-dd HH:mm:ss.fff'
+//   CONVERT(datetime, x, style)  -> x as text 'yyyy-MM-dd HH:mm:ss.fff'
+//   BEGIN/COMMIT/ROLLBACK TRAN   -> ... TRANSACTION
+//   [Db].dbo.T, Db.dbo.T         -> [Db].T, the file Db.db ATTACHed under that name on first use
+//                                   (main.T for the login's own database)
+//   dbo.T, [dbo].T               -> T
+//   in CREATE/ALTER TABLE        -> text columns get COLLATE NOCASE, as SQL Server's default
+//                                   collation compares without regard to case
+//   DB_ID(name), DB_ID()         -> SQLite function: an int id, NULL when no such database file
+//   NEWID()                      -> SQLite function: a new GUID as text
+//   CREATE DATABASE name         -> creates the empty file name.db
 
 using System.Data;
 using System.Globalization;
@@ -208,10 +208,11 @@ namespace DORNEFEN.Stubs.SqlServer
                 failed = true;
                 WriteError(w, e);
             }
-            catch (Exception e) when (e is InvalidOperationException || e is FormatException || e is OverflowException || e is InvalidCastException)
+            catch (Exception e) when (e is not IOException)
             {
                 failed = true;
-                w.Error(50000, 1, 16, e.Message);
+                bool undeclared = e.Message.StartsWith("Must add values");
+                w.Error(undeclared ? 137 : 50000, 1, (byte)(undeclared ? 15 : 16), e.Message);
             }
 
             if (InTransaction != wasInTransaction)
