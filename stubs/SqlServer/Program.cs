@@ -44,7 +44,15 @@ namespace DORNEFEN.Stubs.SqlServer
             Directory.CreateDirectory(options.Folder);
 
             var listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Start();
+            try
+            {
+                listener.Start();
+            }
+            catch (SocketException e)
+            {
+                Console.Error.WriteLine("cannot listen on 127.0.0.1:" + port + ": " + e.Message);
+                return 1;
+            }
             Console.WriteLine("SqlServer stand-in ready on 127.0.0.1:" + port + ", databases in " + options.Folder);
 
             int spid = 51;
