@@ -230,9 +230,9 @@ namespace DORNEFEN.Stubs.SqlServer
         }
         #endregion
 
+        /// <summary>Answers one whole message; false closes the connection (failed login).</summary>
         private bool Handle(Session session, byte type, byte status, byte[] data)
         {
-
             switch (type)
             {
                 case PreLogin:
