@@ -131,8 +131,8 @@ namespace DORNEFEN.Extensions {
 
       // Correction between first day of year and first day of configured week
       int corr = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)jan1.DayOfWeek;
-      // corr can be positive, so firstWeekDay may fall after 1 January.
-      DateTime firstWeekDay = jan1.AddDays(corr);
+      // A positive corr would fall after 1 January, so step back a week to the start of 1 January's week.
+      DateTime firstWeekDay = jan1.AddDays(corr > 0 ? corr - 7 : corr);
 
       // Check if the first (mostly incomplete) week 
       // counts as week 1 or is counted as "last week of last year"
@@ -150,11 +150,11 @@ namespace DORNEFEN.Extensions {
     /// </summary>
     public static DateTime RoundDateToMinuteInterval(this DateTime datetime, int minuteInterval, RoundingDirection direction) {
       var newTime = datetime.TimeOfDay.RoundDateToMinuteInterval(minuteInterval, direction);
-      return new DateTime(datetime.Year, datetime.Month, datetime.Day, newTime.Hours, newTime.Minutes, newTime.Seconds);
+      return new DateTime(datetime.Year, datetime.Month, datetime.Day, newTime.Hours, newTime.Minutes, newTime.Seconds).AddDays(newTime.Days);
     }
 
     /// <summary>
-    /// Example: week 3 on a Wednesday gives "C3"; week 29 gives "BB" + day when dubbel, "AC" + day
+    /// Example: week 3 on a Wednesday gives "C3"; week 29 gives "CC" + day when dubbel, "AC" + day
     /// otherwise.
     /// </summary>
     public static string NaarWeekEnDagCode(this DateTime datetime, bool dubbel = true) {
@@ -226,7 +226,7 @@ namespace DORNEFEN.Extensions {
       }
       
       // For the 3rd Monday of a month that starts on a Monday (day 15): (15 - 1) / 7 + 1 = 3.
-      var weeksnummer = ((date.Day - wd) / 7) + 1;
+      var weeksnummer = ((date.Day - 1) / 7) + 1;
 
       if (welk < 5) {
         if (welk != weeksnummer) {
