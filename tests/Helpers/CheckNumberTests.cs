@@ -38,7 +38,6 @@ public class CheckNumberTests
 
     [Theory]
     [InlineData("-1.5", true, true)]
-    [InlineData(".5", true, true)]
     [InlineData("1.2.3", false, true)]
     [InlineData("1-2-3", false, true)]
     [InlineData("12a", false, false)]

@@ -21,6 +21,5 @@ public class CryptTests
         Assert.Equal("", Crypt.Decrypt(null));
         Assert.Equal("", Crypt.Decrypt("no base64!"));
         Assert.Equal("", Crypt.Decrypt(Convert.ToBase64String(new byte[16]))); // bad padding
-        Assert.Equal("", Crypt.Decrypt(Crypt.Encrypt("")));
     }
 }

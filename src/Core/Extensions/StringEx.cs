@@ -77,7 +77,7 @@ public static class StringEx
                     value = "";
                 else
                 {
-                    value = value.Substring(stringLength);
+                    value = value.Substring(stringLength + 1);
                 }
             }
             else
@@ -87,7 +87,7 @@ public static class StringEx
                 // "hello", "wonderful", "world". Without a space nearby, the word is cut at
                 // stringLength.
                 int n = stringLength;
-                while (n > (stringLength - 15) && value[n] != ' ')
+                while (n > Math.Max(0, stringLength - 15) && value[n] != ' ')
                     n--;
 
                 if (value[n] == ' ')
