@@ -34,7 +34,7 @@ using (var db = new SqlDB(admin))
 
     var staffelId = Guid.NewGuid();
     db.ExecuteNonQueryP("INSERT INTO PrijsStaffelInkoopRegels (StaffelID, PrijsVanaf, PrijsTM, FormuleKostprijs, FormuleVerkoopprijs1, FormuleVerkoopprijs2, FormuleVerkoopprijs3) VALUES (?, ?, ?, ?, ?, ?, ?)",
-        staffelId, 0m, 100m, "Inkoopprijs * 1.1", "Kostprijs * 1.5", "Kostprijs * 1.4", "Kostprijs * 1.3");
+        staffelId, 0m, 100m, "@Inkoopprijs * 1.1", "@Kostprijs * 1.5", "@Kostprijs * 1.4", "@Kostprijs * 1.3");
     var staffel = new BerekenInkoopStaffel(admin);
     staffel.BerekenInkoopPrijzen(staffelId, 10m);
     Console.WriteLine($"Inkoopprijs 10: kostprijs {staffel.Kostprijs}, verkoopprijzen {staffel.Verkoopprijs1} / {staffel.Verkoopprijs2} / {staffel.Verkoopprijs3}");
