@@ -870,7 +870,7 @@ namespace DORNEFEN.Data
                 cmd.CommandText = sSQL;
                 
                 // The args go to the query here; the typed async readers below send none.
-                return await cmd.ToTableAsync(args, cancellationTokenSource);
+                return await cmd.ToTableAsync(args);
             }
         }
 
