@@ -417,7 +417,7 @@ namespace DORNEFEN.Stubs.SqlServer
             while (!r.AtEnd && r.Peek() != 0xFF && r.Peek() != 0x80)
             {
                 string parameterName = r.BVarChar();
-                r.U8();   // status flags
+                int flags = r.U8();   // status flags
                 object value;
                 try
                 {
@@ -426,6 +426,13 @@ namespace DORNEFEN.Stubs.SqlServer
                 catch (NotSupportedException e)
                 {
                     w.Error(8016, 1, 16, e.Message);
+                    w.Done(TdsWriter.DoneProcToken, TdsWriter.DoneError, 0, 0);
+                    return;
+                }
+                // 0x02 "default value": the client has no value for it (a C# null), which SQL Server refuses.
+                if ((flags & 0x02) != 0)
+                {
+                    w.Error(8178, 1, 16, "The parameterized query expects the parameter '" + parameterName + "', which was not supplied.");
                     w.Done(TdsWriter.DoneProcToken, TdsWriter.DoneError, 0, 0);
                     return;
                 }
