@@ -129,7 +129,7 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
         Assert.Equal(Code1, peer.GetGuid("Code", Code1));
         Assert.Null(peer.GetDateTimeNullable("Datum"));
         Assert.Equal(3L, peer.GetInt64("Groot", 3));
-        Assert.Null(peer.GetString(1 + 4));
+        Assert.Null(peer.GetString(5));
         Assert.Equal("-", peer.GetString("Actief", "-"));
         Assert.Equal(0, peer.GetValue<int>("Klein"));
         Assert.Null(peer.GetValue<int?>(6));
@@ -140,17 +140,17 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
     [Fact]
     public void LoginFailuresAndMissingTables()
     {
-        var wrong = new SqlDB(new SqlAdmin(Sql.Server, "Queries", SqlServerFixture.Login, "fout", false, "001", "x"));
+        using var db = new SqlDB(Sql.NewDatabase("Leeg", false));
+        using var wrong = new SqlDB(new SqlAdmin(Sql.Server, "Leeg", SqlServerFixture.Login, "fout", false, "001", "x"));
         Assert.False(wrong.OpenConnectie(false));
         Assert.Equal(18456, wrong.Errorcode);
         Assert.StartsWith("18456 - ", wrong.ErrorMessage);
 
-        var missing = new SqlDB(new SqlAdmin(Sql.Server, "Bestaatniet", SqlServerFixture.Login, SqlServerFixture.Password, false, "001", "x"));
+        using var missing = new SqlDB(new SqlAdmin(Sql.Server, "Bestaatniet", SqlServerFixture.Login, SqlServerFixture.Password, false, "001", "x"));
         Assert.False(missing.OpenConnectie(false));
         Assert.Equal(4060, missing.Errorcode);
         Assert.Equal("S00876", missing.ErrorMessage); // the login-failed text; no resources are loaded
 
-        using var db = new SqlDB(Sql.NewDatabase("Leeg", false));
         const string sql = "SELECT Id FROM Artikel";
         Assert.Equal(0, db.ExecuteQuery_int32(sql));
         Assert.Equal("", db.ExecuteQuery_string(sql));
