@@ -16,9 +16,7 @@
 //   dbo.T, [dbo].T               -> T
 //   in CREATE/ALTER TABLE        -> text columns get COLLATE NOCASE, as SQL Server's default
 //                                   collation compares without regard to case
-//   DB_ID(name), DB_ID()         -> SQLite function: an int id, NULL when no such database file
-//   NEWID()                      -> SQLite function: a new GUID as text
-//   CREATE DATABASE name         -> creates the empty file name.db
+//   DB_ID(name)                  -> SQLite function: an int id, NULL when no such database file
 
 using System.Data;
 using System.Globalization;
@@ -53,8 +51,6 @@ namespace DORNEFEN.Stubs.SqlServer
             m_Conn = new SqliteConnection(builder.ToString());
             m_Conn.Open();
             m_Conn.CreateFunction<string, int?>("DB_ID", DatabaseId);
-            m_Conn.CreateFunction("DB_ID", () => DatabaseId(m_Database));
-            m_Conn.CreateFunction("NEWID", () => Guid.NewGuid().ToString());
             Run("PRAGMA journal_mode=WAL", null);
         }
 
@@ -183,25 +179,22 @@ namespace DORNEFEN.Stubs.SqlServer
             try
             {
                 string text = Translate(sql);
-                if (!CreateDatabase(text, w, ref failed))
+                using var cmd = m_Conn.CreateCommand();
+                cmd.CommandText = text;
+                foreach (var p in parameters ?? new List<KeyValuePair<string, object>>())
                 {
-                    using var cmd = m_Conn.CreateCommand();
-                    cmd.CommandText = text;
-                    foreach (var p in parameters ?? new List<KeyValuePair<string, object>>())
-                    {
-                        cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
-                    }
-                    using var reader = cmd.ExecuteReader();
-                    do
-                    {
-                        if (reader.FieldCount > 0)
-                        {
-                            WriteResult(reader, w, doneToken);
-                        }
-                    }
-                    while (reader.NextResult());
-                    counted = reader.RecordsAffected >= 0;
+                    cmd.Parameters.AddWithValue(p.Key, p.Value ?? DBNull.Value);
                 }
+                using var reader = cmd.ExecuteReader();
+                do
+                {
+                    if (reader.FieldCount > 0)
+                    {
+                        WriteResult(reader, w, doneToken);
+                    }
+                }
+                while (reader.NextResult());
+                counted = reader.RecordsAffected >= 0;
             }
             catch (SqliteException e)
             {
@@ -247,24 +240,6 @@ namespace DORNEFEN.Stubs.SqlServer
             {
                 w.Done(TdsWriter.DoneToken, (ushort)(status | (counted ? TdsWriter.DoneCount : 0)), 0, counted ? changes : 0);
             }
-        }
-
-        private bool CreateDatabase(string text, TdsWriter w, ref bool failed)
-        {
-            Match m = Regex.Match(text, @"^\s*CREATE\s+DATABASE\s+\[?(\w+)\]?\s*;?\s*$", Ci);
-            if (!m.Success)
-            {
-                return false;
-            }
-            string name = m.Groups[1].Value;
-            if (DatabaseFile(m_Folder, name) != null)
-            {
-                w.Error(1801, 3, 16, "Database '" + name + "' already exists. Choose a different database name.");
-                failed = true;
-                return true;
-            }
-            File.WriteAllBytes(Path.Combine(m_Folder, name + ".db"), Array.Empty<byte>());
-            return true;
         }
 
         /// <summary>One result set: the column types come from the declared types, else from the values.</summary>
