@@ -154,7 +154,7 @@ namespace DORNEFEN.Extensions {
     }
 
     /// <summary>
-    /// Example: week 3 on a Wednesday gives "C3"; week 29 gives "CC" + day when dubbel, "AC" + day
+    /// Example: week 3 on a Wednesday gives "C3"; week 29 gives "BB" + day when dubbel, "AC" + day
     /// otherwise.
     /// </summary>
     public static string NaarWeekEnDagCode(this DateTime datetime, bool dubbel = true) {
