@@ -11,12 +11,12 @@ internal sealed class TestTaal : ITaal
 {
     private static readonly Dictionary<string, string[]> Words = new()
     {
-        ["S03215"] = ["Verkoopprijs", "Verkaufspreis", "SalesPrice"],
+        ["S03215"] = ["Verkoopprijs", "Verkaufspreis", "Sales price"],
         ["S03214"] = ["Inkoopprijs", "Einkaufspreis", "PurchasePrice"],
         ["S00101"] = ["Inkoop Commissie", "Einkaufs Provision", "Purchase Commission"],
         ["S01078"] = ["Kostprijs", "Selbstkosten", "Cost Price"],
         ["S00057"] = ["Opslag", "Aufschlag", "Markup"],
-        ["S04134"] = ["Verkoopprijs 1", "Verkaufspreis 1", "SalesPrice 1"],
+        ["S04134"] = ["Verkoopprijs 1", "Verkaufspreis 1", "Sales price 1"],
         ["S04976"] = ["Verkoopprijs 2", "Verkaufspreis 2", "SalesPrice 2"],
         ["S05110"] = ["Verkoopprijs 3", "Verkaufspreis 3", "SalesPrice 3"],
         ["S00099"] = ["Prijs", "Preis", "Price"],
@@ -56,6 +56,11 @@ public class FormuleTests : IDisposable
         Assert.True(vanEn.IsEN);
         Assert.Equal(nl, vanEn.FormuleNL);
         Assert.Equal(de, vanEn.FormuleDE);
+
+        // "@Verkoopprijs1" holds "Verkoopprijs"; "Sales price" keeps its space, "@Salesprice1" does not.
+        var en = new FormuleVertaling("@Verkoopprijs1 * 2 + Verkoopprijs", _taal).FormuleEN;
+        Assert.Equal("@Salesprice1 * 2 + Sales price", en);
+        Assert.Equal("@Verkoopprijs1 * 2 + Verkoopprijs", new FormuleVertaling(en, _taal).FormuleNL);
     }
 
     [Fact]
@@ -86,6 +91,8 @@ public class FormuleTests : IDisposable
     [InlineData("(@Selbstkosten * 2", null, false, false, true, "", "")]
     // Mixed NL and DE is no language of its own: it is checked against the English words.
     [InlineData("@Selbstkosten * @Kostprijs", null, false, true, false, "0,16", "@Selbstkosten|@Kostprijs")]
+    // A keyword that holds another ("Verkoopprijs", "Inkoopprijs") is masked as a whole.
+    [InlineData("@Verkoopprijs1 * 0.9 + @Inkoopprijs", "@Inkoopprijs", true, true, true, "", "")]
     public void ValidatesBracketsAndKnownWords(string formule, string vars, bool ok, bool braces, bool words, string positions, string invalid)
     {
         var v = new FormuleValidatie(formule, vars?.Split(',').ToList(), _taal);
@@ -101,6 +108,8 @@ public class FormuleTests : IDisposable
     [InlineData("AfrondenBoven(@Kostprijs) + @Prijs * 100", 124)]
     // Afronden rounds a midpoint away from zero: 2.625 -> 2.63.
     [InlineData("Afronden(@Kostprijs / 4, 2)", 2.63)]
+    // A whole value goes in as 17.0, so 17 / 100 is no integer division.
+    [InlineData("@Kostprijs * (1 + @Opslag1 / 100)", 12.285)]
     // A field without a parameter, and a text that does not evaluate, both give 0.
     [InlineData("@Kostprijs + @Verkoopprijs1", 0)]
     [InlineData("@Kostprijs * / 2", 0)]

@@ -83,14 +83,15 @@ public class FormuleBerekening
 
         var nfi = new System.Globalization.NumberFormatInfo();
         // A fixed "." separator keeps the substituted numbers parseable whatever the current
-        // culture is. With "0.##", the value 12.345 becomes "12.35".
+        // culture is. With "0.0#", the value 12.345 becomes "12.35" and 10 becomes "10.0", so
+        // C# does not divide whole numbers.
         nfi.CurrencyDecimalSeparator = nfi.NumberDecimalSeparator = ".";
         foreach (FormuleParameter item in Parameters)
         {
             // This overwrites _formula, so a second Calculate call sees numbers instead of field
             // names. Fields are replaced in list order, so a field whose name contains another
             // field's name must come before it.
-            _formula = _formula.Replace(item.Field, item.Value.ToString("0.##", nfi));
+            _formula = _formula.Replace(item.Field, item.Value.ToString("0.0#", nfi));
         }
 
         var s_evalString = _formula;

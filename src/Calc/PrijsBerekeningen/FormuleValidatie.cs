@@ -105,11 +105,14 @@ public class FormuleValidatie
     {
         bool result = false;
         var f = m_Formule;
-        for (var i = 0; i < m_Keywords.Length; i += 1)
+        // A longer keyword is masked before a shorter one, so "Verkoopprijs" is not masked inside
+        // "@Verkoopprijs1".
+        var keywords = m_Keywords.OrderByDescending(k => k.Length).ToArray();
+        for (var i = 0; i < keywords.Length; i += 1)
         {
             // Each keyword is masked with zeros of the same length, so positions in f still match
             // positions in the original formula.
-            f = f.Replace(m_Keywords[i], new string('0', m_Keywords[i].Length));
+            f = f.Replace(keywords[i], new string('0', keywords[i].Length));
         }
         var re = new Regex(@"^-*[0-9,\.\*\(\)\+\-\/\ ]+$");
         result = m_KeywordsOK = re.IsMatch(f);

@@ -82,20 +82,22 @@ public class FormuleVertaling
 
     private void CreateTranslatedFormulas()
     {
-        m_FormuleNL = m_FormuleIN;
-        m_FormuleDE = m_FormuleIN;
-        m_FormuleEN = m_FormuleIN;
-        // Plain substring replacement, so a keyword that is a prefix of another, such as the
-        // Opslag1 to Opslag3 entries, can corrupt a longer word that is replaced later.
-        for (var i = 0; i < NL_Keywords.Count; i += 1)
+        m_FormuleNL = Vervang(Vervang(m_FormuleIN, DE_Keywords, NL_Keywords), EN_Keywords, NL_Keywords);
+        m_FormuleDE = Vervang(Vervang(m_FormuleIN, NL_Keywords, DE_Keywords), EN_Keywords, DE_Keywords);
+        m_FormuleEN = Vervang(Vervang(m_FormuleIN, DE_Keywords, EN_Keywords), NL_Keywords, EN_Keywords);
+    }
+
+    /// <summary>
+    /// Plain substring replacement, longest keyword first, so a keyword that holds another, such as
+    /// "@Verkoopprijs1" that holds "Verkoopprijs", is replaced before the one it holds.
+    /// </summary>
+    private static string Vervang(string formule, List<string> van, List<string> naar)
+    {
+        foreach (var i in Enumerable.Range(0, van.Count).OrderByDescending(i => van[i].Length))
         {
-            m_FormuleNL = m_FormuleNL.Replace(DE_Keywords[i], NL_Keywords[i]);
-            m_FormuleNL = m_FormuleNL.Replace(EN_Keywords[i], NL_Keywords[i]);
-            m_FormuleDE = m_FormuleDE.Replace(NL_Keywords[i], DE_Keywords[i]);
-            m_FormuleDE = m_FormuleDE.Replace(EN_Keywords[i], DE_Keywords[i]);
-            m_FormuleEN = m_FormuleEN.Replace(DE_Keywords[i], EN_Keywords[i]);
-            m_FormuleEN = m_FormuleEN.Replace(NL_Keywords[i], EN_Keywords[i]);
+            formule = formule.Replace(van[i], naar[i]);
         }
+        return formule;
     }
 
     public string FormuleNL
