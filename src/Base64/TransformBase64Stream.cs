@@ -29,20 +29,16 @@ namespace Base64
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            while (count > 0)
+            for (int end = offset + count; offset < end; offset++)
             {
-                int take = Math.Min(count, _buffer.Input.Length - _buffer.Count);
-                Array.Copy(buffer, offset, _buffer.Input, _buffer.Count, take);
-                _buffer.Count += take;
-                offset += take;
-                count -= take;
+                // White space, such as the line breaks that Base64FormattingOptions.InsertLineBreaks gives, is skipped, as Convert does.
+                if (buffer[offset] is (byte)' ' or (byte)'\t' or (byte)'\r' or (byte)'\n')
+                    continue;
+                _buffer.Input[_buffer.Count++] = buffer[offset];
 
                 // The last whole block is kept back: it may hold the padding, which only a final block may have.
-                int blocks = _buffer.Count / 4 * 4;
-                if (blocks == _buffer.Count)
-                    blocks -= 4;
-                if (blocks > 0)
-                    Decode(blocks);
+                if (_buffer.Count == _buffer.Input.Length)
+                    Decode(_buffer.Count - 4);
             }
         }
 

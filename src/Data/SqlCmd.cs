@@ -478,7 +478,7 @@ namespace DORNEFEN.Data
         {
             var mp = new Mapper<T>();
             var table = this.ToTable(args);
-            if (table == null)
+            if (table.Table == null)
             {
                 return null;
             }

@@ -1490,8 +1490,8 @@ namespace DORNEFEN.Data
         }
 
         /// <summary>
-        /// Unlike the overload above, this never attaches SqlAdmin.SqlTransaction, so the async
-        /// methods run in a transaction only when one is passed.
+        /// Like the overload above, this attaches SqlAdmin.SqlTransaction in the shared-transaction
+        /// mode, so the async methods join that transaction.
         /// </summary>
         public SqlCmd CreateCommand(CancellationTokenSource cancellationTokenSource)
         {
@@ -1509,13 +1509,23 @@ namespace DORNEFEN.Data
 
                 if (Connected)
                 {
-                    return new SqlCmd(m_Conn.CreateCommand(), cancellationTokenSource, this);
+                    if (m_SqlAdmin.ReturnLastDBInNewDB)
+                    {
+                        return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.SqlTransaction };
+                    }
+
+                    return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource);
                 }
 
                 throw new Exception($@"Er kan geen verbinding worden gemaakt.");
             }
 
-            return new SqlCmd(m_Conn.CreateCommand(), cancellationTokenSource, this);
+            if (m_SqlAdmin.ReturnLastDBInNewDB)
+            {
+                return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.SqlTransaction };
+            }
+
+            return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource);
         }
 
         /// <summary>

@@ -62,7 +62,8 @@ namespace DORNEFEN.Data
 
         /// <summary>
         /// Writes the legacy binary workbook format (HSSF) with one sheet, named after the file
-        /// name without its extension. Row 0 holds the column names and data starts at row 1. Any
+        /// name without its extension, made a valid sheet name (at most 31 characters, none of
+        /// : \ / ? * [ ]). Row 0 holds the column names and data starts at row 1. Any
         /// failure returns false and leaves no detail.
         /// </summary>
         public bool ExportToExcel(string fileName)
@@ -70,7 +71,7 @@ namespace DORNEFEN.Data
             try
             {
                 var workbook = new NPOI.HSSF.UserModel.HSSFWorkbook();
-                var sheet = workbook.CreateSheet(System.IO.Path.GetFileNameWithoutExtension(fileName));
+                var sheet = workbook.CreateSheet(NPOI.SS.Util.WorkbookUtil.CreateSafeSheetName(System.IO.Path.GetFileNameWithoutExtension(fileName)));
                 var headerRow = sheet.CreateRow(0);
 
                 // The header uses the table's column count, while the data loop uses the snapshot

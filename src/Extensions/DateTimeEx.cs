@@ -126,8 +126,10 @@ namespace DORNEFEN.Extensions {
 
       if (weekOfYear == -1) weekOfYear = dateTime.GetWeekNummer();
 
-      // First day of the year.
-      DateTime jan1 = new DateTime(dateTime.Year, 1, 1);
+      // First day of the year that the week belongs to: early January can be in last year's week
+      // 52 or 53, late December in next year's week 1.
+      var jaar = dateTime.Month == 1 && weekOfYear > 50 ? dateTime.Year - 1 : dateTime.Month == 12 && weekOfYear == 1 ? dateTime.Year + 1 : dateTime.Year;
+      DateTime jan1 = new DateTime(jaar, 1, 1);
 
       // Correction between first day of year and first day of configured week
       int corr = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)jan1.DayOfWeek;

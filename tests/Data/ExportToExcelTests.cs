@@ -14,14 +14,14 @@ public class ExportToExcelTests(SqlServerFixture sql) : DataTestBase(sql)
         db.ExecuteNonQuery("CREATE TABLE Regel (Nr INT, Omschrijving NVARCHAR(50), Bedrag DECIMAL(18,2), Datum DATETIME)");
         db.ExecuteNonQueryP("INSERT INTO Regel VALUES (?, ?, ?, ?), (?, ?, ?, ?)", 1, "Appel", 1.5m, new DateTime(2024, 5, 6), 2, null, null, null);
         using var table = db.ExecuteTable("SELECT Nr, Omschrijving, Bedrag, Datum FROM Regel ORDER BY Nr");
-        string file = Path.Combine(Sql.Folder, "Regels.xls");
+        string file = Path.Combine(Sql.Folder, "Voorraadoverzicht per artikelgroep.xls");
         File.WriteAllText(file, "oud");
 
         Assert.True(table.ExportToExcel(file));
         using (var stream = File.OpenRead(file))
         {
             var sheet = new HSSFWorkbook(stream).GetSheetAt(0);
-            Assert.Equal("Regels", sheet.SheetName);
+            Assert.Equal("Voorraadoverzicht per artikelgr", sheet.SheetName); // a sheet name holds 31 characters
             Assert.Equal(["Nr", "Omschrijving", "Bedrag", "Datum"], sheet.GetRow(0).Cells.Select(c => c.StringCellValue));
             var appel = sheet.GetRow(1);
             Assert.Equal(1d, appel.GetCell(0).NumericCellValue);

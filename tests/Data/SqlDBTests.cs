@@ -102,6 +102,9 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
         using var cmd = db.CreateCommand();
         cmd.CommandText = "SELECT Id, Naam FROM Artikel WHERE Prijs > ?";
         Assert.Equal("Peer", Assert.Single(cmd.ToList<Artikel>(2m)).Naam);
+        using var fout = db.CreateCommand();
+        fout.CommandText = "SELECT Id FROM Ontbreekt";
+        Assert.Null(fout.ToList<Artikel>()); // a failed query
     }
 
     [Fact]

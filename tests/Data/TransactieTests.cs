@@ -24,6 +24,8 @@ public class TransactieTests(SqlServerFixture sql) : DataTestBase(sql)
         {
             Assert.Same(first.Conn, second.Conn);
             second.SchrijfParameter("Gedeeld", "ja");
+            // Async commands join the shared transaction too.
+            Assert.Equal("ja", second.ExecuteScalarAsync<string>("SELECT Waarde FROM Instellingen WHERE Instelling = ?", null, "Gedeeld").Result);
         }
         Assert.Equal("ja", owner.LeesParameter("Gedeeld"));
         owner.SqlAdmin.SqlTransaction.Rollback();

@@ -13,6 +13,7 @@ public class Base64Tests
         var base64 = text.ToUtf8Base64String();
         Assert.Equal(Convert.ToBase64String(Encoding.UTF8.GetBytes(text)), base64);
         Assert.Equal(text, base64.FromUtf8Base64String());
+        Assert.Equal(text, Convert.ToBase64String(Encoding.UTF8.GetBytes(text), Base64FormattingOptions.InsertLineBreaks).FromUtf8Base64String());
     }
 
     [Theory]

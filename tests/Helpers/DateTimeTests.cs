@@ -86,6 +86,8 @@ public class DateTimeTests : IDisposable
     [InlineData("2026-03-18", "2026-03-16")] // 1 January in week 1
     [InlineData("2021-03-17", "2021-03-15")] // 1 January in last year's week 53
     [InlineData("2023-03-15", "2023-03-13")] // 1 January on a Sunday
+    [InlineData("2021-01-01", "2020-12-28")] // in last year's week 53
+    [InlineData("2019-12-31", "2019-12-30")] // in next year's week 1
     public void FirstAndLastDayOfWeek(string date, string monday)
     {
         var d = DateTime.Parse(date, CultureInfo.InvariantCulture);

@@ -151,6 +151,7 @@ public class TextListObjectTests
         Assert.Equal(new List<string> { "@a" }, GetVariables.Parse("@a"));
 
         Assert.Equal(4, AsyncHelper.RunSync(async () => { await Task.Yield(); return 4; }));
+        Assert.ThrowsAny<OperationCanceledException>(() => AsyncHelper.RunSync(() => Task.FromResult(4), new CancellationToken(true)));
         var gedaan = false;
         AsyncHelper.RunSync(async () => { await Task.Delay(1); gedaan = true; });
         Assert.True(gedaan);

@@ -15,7 +15,7 @@ public static class AsyncHelper
             Func<Task<TResult>> func,
             CancellationToken cancellationToken = default) =>
         _taskFactory
-            .StartNew(func)
+            .StartNew(func, cancellationToken)
             .Unwrap()
             .GetAwaiter()
             .GetResult();
