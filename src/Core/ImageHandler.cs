@@ -39,7 +39,7 @@ namespace DORNEFEN.Core
                             var directory = System.IO.Path.GetDirectoryName(filePath);
                             // Creates the target folder first, so a missing path does not make
                             // Save fail.
-                            System.IO.Directory.CreateDirectory(directory);
+                            if (!string.IsNullOrEmpty(directory)) System.IO.Directory.CreateDirectory(directory);
                             encoderParameters.Param[0] = encoderParameter;
                             resizedImage.Save(filePath, codec, encoderParameters);
                             return true;
@@ -160,7 +160,7 @@ namespace DORNEFEN.Core
                     moveHeight = (resizeCanvas ? moveHeight : 0) - 1;
                     // Draws one pixel larger on every side, so the edges that bicubic sampling
                     // softens fall outside the canvas.
-                    gfx.DrawImage(image, moveWidth, moveHeight, newWidth + 2, newHeight + 2);
+                    gfx.DrawImage(image, new Rectangle(moveWidth, moveHeight, newWidth + 2, newHeight + 2), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
                 }
                 return img;
             }
@@ -186,9 +186,9 @@ namespace DORNEFEN.Core
             {
                 using (var image = Image.FromFile(inputJpg, true))
                 {
-                    // Copies the image into a new Bitmap so that rotation happens on a copy that
-                    // this method owns.
-                    using (var bitmap = new Bitmap(image))
+                    // Clones the image, property items included, so that rotation by the EXIF
+                    // orientation happens on a copy that this method owns.
+                    using (var bitmap = (Bitmap)image.Clone())
                     {
                         return Save(bitmap, maxWidth, maxHeight, quality, outputJpg, resizeCanvas, crop);
                     }
@@ -206,7 +206,7 @@ namespace DORNEFEN.Core
             {
                 using (var image = Image.FromStream(inputJpg, true))
                 {
-                    using (var bitmap = new Bitmap(image))
+                    using (var bitmap = (Bitmap)image.Clone())
                     {
                         return Save(bitmap, maxWidth, maxHeight, quality, outputJpg, resizeCanvas, crop);
                     }
@@ -222,7 +222,7 @@ namespace DORNEFEN.Core
         {
             try
             {
-                    using (var bitmap = new Bitmap(image))
+                    using (var bitmap = (Bitmap)image.Clone())
                     {
                         return Save(bitmap, maxWidth, maxHeight, quality, outputJpg, resizeCanvas, crop);
                     }
@@ -240,7 +240,7 @@ namespace DORNEFEN.Core
             {
                 using (var image = Image.FromFile(inputJpg, true))
                 {
-                    using (var bitmap = new Bitmap(image))
+                    using (var bitmap = (Bitmap)image.Clone())
                     {
                         return ResizeImage(bitmap, maxWidth, maxHeight, quality, resizeCanvas, crop);
                     }
@@ -258,7 +258,7 @@ namespace DORNEFEN.Core
             try
             {
 
-                using (var bitmap = new Bitmap(image))
+                using (var bitmap = (Bitmap)image.Clone())
                 {
                     return ResizeImage(bitmap, maxWidth, maxHeight, quality, resizeCanvas, crop);
                 }

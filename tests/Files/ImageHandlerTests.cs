@@ -16,9 +16,9 @@ public class ImageHandlerTests : IDisposable
 
 	private string P(string name) => Path.Combine(dir, name);
 
-	// A red 400x200 JPEG.
-	private string LandscapeJpeg(string name) {
-		using var bmp = new Bitmap(400, 200);
+	// A red landscape JPEG, 400x200 unless told.
+	private string LandscapeJpeg(string name, int width = 400) {
+		using var bmp = new Bitmap(width, 200);
 		using (var g = Graphics.FromImage(bmp)) g.Clear(Color.Red);
 		bmp.Save(P(name), ImageFormat.Jpeg);
 		return P(name);
@@ -36,10 +36,8 @@ public class ImageHandlerTests : IDisposable
 		Assert.True(handler.Resize(src, P("canvas.jpg"), 100, 100, 90, resizeCanvas: true));
 		using (var canvas = new Bitmap(P("canvas.jpg"))) {
 			Assert.Equal(new Size(100, 100), canvas.Size);
-			// Letterboxed: the image is centred with borders above and below. The code fills them
-			// white, but libgdiplus's SourceCopy clears all outside the drawn image, so on Linux they
-			// come out black; only that they are not image is asserted.
-			Assert.False(Red(canvas.GetPixel(50, 5)) || Red(canvas.GetPixel(50, 94)));
+			// Letterboxed: the image is centred with white borders above and below.
+			Assert.True(White(canvas.GetPixel(50, 5)) && White(canvas.GetPixel(50, 94)));
 			Assert.True(Red(canvas.GetPixel(50, 50)));
 		}
 
@@ -48,6 +46,28 @@ public class ImageHandlerTests : IDisposable
 			Assert.Equal(new Size(100, 100), crop.Size);
 			Assert.True(Red(crop.GetPixel(50, 2)) && Red(crop.GetPixel(2, 97)));
 		}
+	}
+
+	[Fact]
+	public void Resize_ExifOrientation6_ComesOutUpright() {
+		// An APP1 segment after SOI: "Exif", a little-endian TIFF header and one IFD entry 0x0112 = 6.
+		var jpg = File.ReadAllBytes(LandscapeJpeg("in.jpg", 300));
+		byte[] app1 = [0xFF, 0xE1, 0, 34, (byte)'E', (byte)'x', (byte)'i', (byte)'f', 0, 0,
+			(byte)'I', (byte)'I', 42, 0, 8, 0, 0, 0, 1, 0, 0x12, 0x01, 3, 0, 1, 0, 0, 0, 6, 0, 0, 0, 0, 0, 0, 0];
+		File.WriteAllBytes(P("exif6.jpg"), [.. jpg[..2], .. app1, .. jpg[2..]]);
+		Assert.True(handler.Resize(P("exif6.jpg"), P("up.jpg"), 120, 120));
+		using var up = new Bitmap(P("up.jpg"));
+		Assert.Equal(new Size(80, 120), up.Size);
+	}
+
+	[Fact]
+	public void Resize_ToBareFileName_WritesInCurrentDirectory() {
+		var src = LandscapeJpeg("in.jpg");
+		var cwd = Directory.GetCurrentDirectory();
+		Directory.SetCurrentDirectory(dir);
+		try { Assert.True(handler.Resize(src, "klein.jpg", 100, 100)); }
+		finally { Directory.SetCurrentDirectory(cwd); }
+		Assert.True(File.Exists(P("klein.jpg")));
 	}
 
 	[Theory]
