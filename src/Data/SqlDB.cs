@@ -1509,23 +1509,13 @@ namespace DORNEFEN.Data
 
                 if (Connected)
                 {
-                    if (m_SqlAdmin.ReturnLastDBInNewDB)
-                    {
-                        return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.SqlTransaction };
-                    }
-
-                    return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource);
+                    return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.ReturnLastDBInNewDB ? m_SqlAdmin.SqlTransaction : null };
                 }
 
                 throw new Exception($@"Er kan geen verbinding worden gemaakt.");
             }
 
-            if (m_SqlAdmin.ReturnLastDBInNewDB)
-            {
-                return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.SqlTransaction };
-            }
-
-            return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource);
+            return new SqlCmd(m_Conn.CreateCommand(), this, cancellationTokenSource) { Transaction = m_SqlAdmin.ReturnLastDBInNewDB ? m_SqlAdmin.SqlTransaction : null };
         }
 
         /// <summary>
