@@ -633,8 +633,8 @@ namespace DORNEFEN.Core
         Taal = gm_Taal;
 
       ResourceManager resManager = null;
-      // The match is exact and case sensitive. Only the nine codes listed here select a manager;
-      // any other code, including "nl" or "RU", leaves resManager null, and the key is returned.
+      // The match is exact and case sensitive. Only the ten codes listed here select a manager;
+      // any other code, such as "nl", leaves resManager null, and the key is returned.
       switch (Taal)
       {
         case "NL":
@@ -663,6 +663,9 @@ namespace DORNEFEN.Core
           break;
         case "SE":
           resManager = gm_resStringsSE;
+          break;
+        case "RU":
+          resManager = gm_resStringsRU;
           break;
       }
 
@@ -1111,8 +1114,8 @@ namespace DORNEFEN.Core
     public static DateTime Verwerkingsdatum //Actuele verwerkingstijd
     {
       // Only the year, month and day of gm_Verwerkingsdatum are used, and any time part it holds
-      // is discarded. DateTime.Now is read separately for each time component.
-      get { return new DateTime(gm_Verwerkingsdatum.Year, gm_Verwerkingsdatum.Month, gm_Verwerkingsdatum.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond); }
+      // is discarded. DateTime.Now is read once, so the time components come from one moment.
+      get { return new DateTime(gm_Verwerkingsdatum.Year, gm_Verwerkingsdatum.Month, gm_Verwerkingsdatum.Day).Add(DateTime.Now.TimeOfDay); }
     }
 
     #region ##### HerstartTimer #####

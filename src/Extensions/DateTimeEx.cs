@@ -30,10 +30,9 @@ namespace DORNEFEN.Extensions {
     public static DateTime StartVanDezeWeek(this DateTime dateTime) => dateTime.AddDays((dateTime.DagVanDeWeek() - 1) * -1).MetTijdBeginDag();
     
     /// <summary>
-    /// DateTime.Now is read four times, so if a second passes between the reads the parts may come
-    /// from different moments.
+    /// DateTime.Now is read once, so the time of day comes from one moment.
     /// </summary>
-    public static DateTime MetHuidigeTijd(this DateTime dateTime) => new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, DateTime.Now.Hour, DateTime.Now.Minute, DateTime.Now.Second, DateTime.Now.Millisecond);
+    public static DateTime MetHuidigeTijd(this DateTime dateTime) => dateTime.MetTijd(DateTime.Now.TimeOfDay);
 
     public static DateTime MetTijdBeginDag(this DateTime dateTime) => new DateTime(dateTime.Year, dateTime.Month, dateTime.Day, 0, 0, 0);
 
@@ -281,7 +280,7 @@ namespace DORNEFEN.Extensions {
       // A time on a whole minute is returned as is, with its milliseconds.
       if (dateTime.Second == 0) return dateTime;
 
-      var newDateTime = dateTime.AddSeconds(-dateTime.Second).AddMinutes(1);
+      var newDateTime = dateTime.AddTicks(-(dateTime.Ticks % TimeSpan.TicksPerMinute)).AddMinutes(1);
       // Rounding up would roll over to the next day's midnight, so the time is returned unrounded
       // instead.
       if (newDateTime.MetTijdBeginDag() == newDateTime) return dateTime;

@@ -24,7 +24,7 @@ public class TaalTests : IDisposable
     static readonly FieldInfo[] Lijsten = new[] { "_fustVoorkeuren", "_verkoopprijzen", "_verpakkingsStaffels", "_verpakkingsTypes" }
         .Select(n => typeof(sGlobals).GetField(n, BindingFlags.NonPublic | BindingFlags.Static)).ToArray();
     readonly object[] _lijsten = Lijsten.Select(f => f.GetValue(null)).ToArray();
-    readonly ResourceManager _nl = sGlobals.gm_resStringsNL, _de = sGlobals.gm_resStringsDE, _fr = sGlobals.gm_resStringsFR;
+    readonly ResourceManager _nl = sGlobals.gm_resStringsNL, _de = sGlobals.gm_resStringsDE, _fr = sGlobals.gm_resStringsFR, _ru = sGlobals.gm_resStringsRU;
     readonly string _taal = sGlobals.gm_Taal;
     readonly IMeldingGever _melder = sGlobals.meldingGever;
 
@@ -33,12 +33,13 @@ public class TaalTests : IDisposable
         sGlobals.gm_resStringsNL = new Teksten("NL");
         sGlobals.gm_resStringsDE = new Teksten("DE");
         sGlobals.gm_resStringsFR = null;
+        sGlobals.gm_resStringsRU = new Teksten("RU");
         foreach (var f in Lijsten) f.SetValue(null, null);
     }
 
     public void Dispose()
     {
-        (sGlobals.gm_resStringsNL, sGlobals.gm_resStringsDE, sGlobals.gm_resStringsFR) = (_nl, _de, _fr);
+        (sGlobals.gm_resStringsNL, sGlobals.gm_resStringsDE, sGlobals.gm_resStringsFR, sGlobals.gm_resStringsRU) = (_nl, _de, _fr, _ru);
         sGlobals.gm_Taal = _taal;
         sGlobals.meldingGever = _melder;
         for (int i = 0; i < Lijsten.Length; i++) Lijsten[i].SetValue(null, _lijsten[i]);
@@ -50,6 +51,7 @@ public class TaalTests : IDisposable
         sGlobals.gm_Taal = "DE";
         Assert.Equal("DE:S00057", sGlobals.GetRes("S00057"));
         Assert.Equal("NL:S00057", sGlobals.GetRes("S00057", "NL"));
+        Assert.Equal("RU:S00057", sGlobals.GetRes("S00057", "RU"));
         Assert.Equal("NL:S00057", new TaalRenmerex().GetString("S00057", "NL"));
         Assert.Equal("S00057", sGlobals.GetRes("S00057", "FR")); // no manager loaded
         Assert.Equal("S00057", sGlobals.GetRes("S00057", "nl")); // not a known code

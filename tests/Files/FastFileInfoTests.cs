@@ -63,6 +63,26 @@ public class FastFileInfoTests : IDisposable
 		Assert.Contains(".cfg/e.png", Rel(FastFileInfo.GetFiles(root, "*", SearchOption.AllDirectories)));
 	}
 
+	sealed class FolderLog : IFolderFilter
+	{
+		public readonly List<string> Folders = new();
+		public bool SearchFolder(FastFileInfo folder) { Folders.Add(folder.FullName); return true; }
+	}
+
+	[Fact]
+	public void AFolderThatCannotBeOpened_AddsNoSubfolders() {
+		var s = Path.Combine(root, "s");
+		foreach (var d in new[] { "a", "z" }) Directory.CreateDirectory(Path.Combine(s, d));
+		File.WriteAllText(Path.Combine(s, "f.txt"), "f");
+		var log = new FolderLog();
+		using var e = FastFileInfo.EnumerateFiles(s, "*", SearchOption.AllDirectories, log).GetEnumerator();
+		Assert.True(e.MoveNext());
+		// "a" is queued but gone when its turn comes; "z", the last entry read before, is no folder of "a".
+		Directory.Delete(Path.Combine(s, "a"));
+		Assert.False(e.MoveNext());
+		Assert.Equal(new[] { "a", "z" }, log.Folders.Select(f => Path.GetRelativePath(s, f)));
+	}
+
 	[Fact]
 	public void SubMapKeyLengthAndTimes_MatchTheFile() {
 		var when = new DateTime(2021, 3, 4, 5, 6, 7, 891, DateTimeKind.Utc);

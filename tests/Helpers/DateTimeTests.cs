@@ -109,7 +109,7 @@ public class DateTimeTests : IDisposable
         Assert.Equal(t, t.RoundDateToMinuteInterval(0, RoundingDirection.RoundUp));
         Assert.Equal(new DateTime(2026, 6, 16), new DateTime(2026, 6, 15, 23, 50, 0).RoundDateToMinuteInterval(15, RoundingDirection.RoundUp));
         Assert.Equal(new DateTime(2026, 6, 15, 10, 16, 0), new DateTime(2026, 6, 15, 10, 15, 30).RondMinutenNaarBovenAfBehalveNaarMiddernacht());
-        var laat = new DateTime(2026, 6, 15, 23, 59, 30);
+        var laat = new DateTime(2026, 6, 15, 23, 59, 30, 250);
         Assert.Equal(laat, laat.RondMinutenNaarBovenAfBehalveNaarMiddernacht());
     }
 

@@ -44,13 +44,13 @@ public class AlphanumComparator : IComparer
         var s1 = x as string;
         if (s1 == null)
         {
-            return 0;
+            return x == null && y is string ? -1 : 0;
         }
 
         var s2 = y as string;
         if (s2 == null)
         {
-            return 0;
+            return y == null ? 1 : 0;
         }
 
         var len1 = s1.Length;
@@ -157,13 +157,13 @@ public class AlphanumComparator<TCompareType> : IComparer<TCompareType>
         var s1 = x as string;
         if (s1 == null)
         {
-            return 0;
+            return x == null && y is string ? -1 : 0;
         }
 
         var s2 = y as string;
         if (s2 == null)
         {
-            return 0;
+            return y == null ? 1 : 0;
         }
 
         var len1 = s1.Length;

@@ -90,8 +90,8 @@ public static class DateTimeHelper
     public static string FixPattern(string pattern)
     {
         if (pattern.Length != 8) return pattern;
-        pattern = pattern.Replace("d", "dd");
-        pattern = pattern.Replace("M", "MM");
+        pattern = Regex.Replace(pattern, "d+", "dd");
+        pattern = Regex.Replace(pattern, "M+", "MM");
         return pattern;
     }
     private static char[] GetDateArray(string date, string pattern)

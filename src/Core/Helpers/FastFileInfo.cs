@@ -134,7 +134,7 @@ public class FastFileInfo
 			var files = EnumerateFiles(path, pattern, searchOption, folderFilter);
 			if (hashtable == null) fileList.AddRange(files);
 			else {
-				var fum = files.GetEnumerator();
+				using var fum = files.GetEnumerator();
 				// The first pattern fills the table without lookups because nothing can be a
 				// duplicate yet.
 				if (hashtable.Count == 0) {
@@ -296,7 +296,8 @@ public class FastFileInfo
 				// FindFirstFile is used before FindNextFile is called.
 				if (advanceNext) hasCurrent = FindNextFile(hndFile, findData);
 
-				if (hasCurrent || !advanceNext)
+				// A folder that could not be opened leaves the last folder's entry in findData: skip it.
+				if (hasCurrent)
 					while ((findData.dwFileAttributes & FileAttributes.Directory) == FileAttributes.Directory) {
 						if (usePendingFolders) {
 							var fileName = findData.cFileName;

@@ -26,7 +26,8 @@ public static class GetVariables
 			{
 				varList.Add("@" + strVarTemp);
 				strVarTemp = string.Empty;
-				posStart = formule.IndexOf("@", posStart);
+				// One back, so a marker that ended the variable starts the next one.
+				posStart = formule.IndexOf("@", posStart - 1);
 			}
 		}
 		return varList;

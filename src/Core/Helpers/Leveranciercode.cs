@@ -13,7 +13,7 @@ public class Leveranciercode
 	public static string Genereer(string Naam) {
 		var code = "";
 		try {
-			Naam = Naam.Replace(".", "").Replace("'", "").Replace("&", "").Replace("/", "").Replace("*", "").Trim().Replace("|", "");
+			Naam = Naam.Replace(".", "").Replace("'", "").Replace("&", "").Replace("/", "").Replace("*", "").Replace("|", "").Trim();
 			while (Naam.IndexOf("  ") != -1) Naam = Naam.Replace("  ", " ");
 			if (Naam.Length < 4) {
 				Naam = Naam.PadLeft(4, '_');
