@@ -36,8 +36,9 @@ namespace DORNEFEN.Base
         }
 
         /// <summary>
-        /// With ReturnLastDBInNewDB set, the first call stores its connection in SqlAdmin and later
-        /// calls reuse it; otherwise a stored connection is kept only while a transaction is open.
+        /// With ReturnLastDBInNewDB set, the first call stores its connection in SqlAdmin. Later
+        /// calls reuse a stored connection while a transaction is open; otherwise they let it go
+        /// and open their own.
         /// </summary>
         public SqlDB NewDb(bool RefreshAdmin = false, bool OpenConnectie = true, bool throwErrors = false)
         {
@@ -46,7 +47,7 @@ namespace DORNEFEN.Base
                 m_SqlAdmin = sGlobals.gm_SqlAdmin.Copy();
 
             // create new Sqldb
-            SqlDB myReturn = new SqlDB(m_SqlAdmin, SqlAdmin.SqlConnection, throwErrors);
+            SqlDB myReturn = new SqlDB(m_SqlAdmin, SqlAdmin.SqlTransaction != null ? SqlAdmin.SqlConnection : null, throwErrors);
 
             // open connection
             if (OpenConnectie)
@@ -94,8 +95,6 @@ namespace DORNEFEN.Base
                 }
             }
 
-            // When the connection was just closed above and myReturn was built on it, the caller
-            // gets a SqlDB whose connection is now closed.
             return myReturn;
         }
 

@@ -61,7 +61,7 @@ namespace DORNEFEN.Core
             connstr.ApplicationName = string.IsNullOrEmpty(ApplicationName) ? sGlobals.gm_AppTitle : ApplicationName;
             connstr.Encrypt = SqlConnectionEncryptOption.Optional;
             connstr.MultiSubnetFailover = true;
-            connstr.ApplicationIntent = ApplicationIntent.ReadOnly;
+            connstr.ApplicationIntent = ApplicationIntent.ReadWrite;
             return connstr.ToString();
         }
 
@@ -106,25 +106,25 @@ namespace DORNEFEN.Core
         public string Database
         {
             get { return m_Database; }
-            set { m_Database = value; }
+            set { m_Database = value; m_ConnectionString = ""; }
         }
 
         public string Username
         {
             get { return m_Username; }
-            set { m_Username = value; }
+            set { m_Username = value; m_ConnectionString = ""; }
         }
 
         public string Password
         {
             get { return m_Password; }
-            set { m_Password = value; }
+            set { m_Password = value; m_ConnectionString = ""; }
         }
 
         public bool IntegratedSecurity
         {
             get { return m_IntegratedSecurity; }
-            set { m_IntegratedSecurity = value; }
+            set { m_IntegratedSecurity = value; m_ConnectionString = ""; }
         }
 
         public string AdminCode

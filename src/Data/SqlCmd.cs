@@ -125,7 +125,7 @@ namespace DORNEFEN.Data
             m_Cmd.CommandTimeout = DefaultCommandTimeout;
             _args = args;
             VulParameters();
-            // A source passed in here is replaced by a new one when any async method runs.
+            // The async methods run with this source, so cancelling it stops their query.
             _cancellationTokenSource = cancellationTokenSource;   
         }
 
@@ -178,7 +178,8 @@ namespace DORNEFEN.Data
         {
             if (_args != null)
             {
-                int Param = 1;
+                // Numbering goes on after the parameters already added, so a later call adds no duplicate name.
+                int Param = m_Cmd.Parameters.Count + 1;
                 for (int X = 0; X < _args.Length; X++)
                 {
                     // We zoeken de vraagtekens op en zetten hier het param in..  
@@ -192,6 +193,9 @@ namespace DORNEFEN.Data
                         m_Cmd.Parameters.AddWithValue(Parameter, (_args[X] != null ? _args[X] : DBNull.Value));
                         Param++;
                     }
+                    // No placeholder left: the command runs again, so the new values replace the earlier ones.
+                    else if (X < m_Cmd.Parameters.Count)
+                        m_Cmd.Parameters[X].Value = _args[X] ?? DBNull.Value;
 
                 }
             }
@@ -206,8 +210,8 @@ namespace DORNEFEN.Data
         /// <returns>Typed object van het gegeven Type</returns>
         public T ExecuteScalar<T>(params object[] args)
         {
-            // These args are added to the parameters already filled by the constructor. Numbering
-            // starts again at @Param1.
+            // These args are added to the parameters already filled by the constructor, or, once
+            // every placeholder is filled, replace their values.
             _args = args;
             VulParameters();
 
@@ -248,8 +252,9 @@ namespace DORNEFEN.Data
                         {
                             bOpen = m_db.OpenConnectie();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
+                            ErrorDump.DumpError(ex);
                         }
                     }
                 }
@@ -406,9 +411,9 @@ namespace DORNEFEN.Data
                     catch (SqlException ex)
                     {
                         // Retries on any known transient error number or message, and also when
-                        // the connection has dropped, whatever the error was.
-                        Retry = IsTransient(ex) ||
-                                (m_db != null && (m_db.Conn == null || m_db.Conn.State != ConnectionState.Open));
+                        // the connection has dropped, whatever the error was, unless Cancel was called.
+                        Retry = !m_canceled && (IsTransient(ex) ||
+                                (m_db != null && (m_db.Conn == null || m_db.Conn.State != ConnectionState.Open)));
                         if (!NoErrorDump && !IsApplockTimeout(ex))
                             ErrorDump.DumpError(ex);
                         
@@ -513,9 +518,10 @@ namespace DORNEFEN.Data
                         {
                             bOpen = m_db.OpenConnectie();
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
                             // helaas, geen connectie
+                            ErrorDump.DumpError(ex);
                         }
                     }
                 }
@@ -567,6 +573,10 @@ namespace DORNEFEN.Data
                             Retry = true;
                             RetryCount--;
                         }
+
+                        // Rethrows once no retry is allowed or the last attempt has been used.
+                        if (Retry == false || RetryCount == 0)
+                            throw;
                     }
                     catch (Exception ex)
                     {
@@ -616,6 +626,7 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
+                        ErrorDump.DumpError(ex);
                     }
                 }
 
@@ -628,9 +639,9 @@ namespace DORNEFEN.Data
                 {
                     try
                     {
-                        // Creates a new source for each attempt so that Cancel reaches the running
-                        // query. It is only cleared again after success.
-                        _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                        // Takes the caller's source, or else a new one, so that Cancel reaches the
+                        // running query. It is only cleared again after success.
+                        _cancellationTokenSource ??= new System.Threading.CancellationTokenSource();
                        
                         using (SqlDataReader dr = await m_Cmd.ExecuteReaderAsync(_cancellationTokenSource.Token))
                         {
@@ -667,6 +678,10 @@ namespace DORNEFEN.Data
                             Retry = true;
                             RetryCount--;
                         }
+
+                        // Rethrows once no retry is allowed or the last attempt has been used.
+                        if (Retry == false || RetryCount == 0)
+                            throw;
                     }
                     catch (Exception ex)
                     {
@@ -721,6 +736,7 @@ namespace DORNEFEN.Data
                         }
                         catch (Exception ex)
                         {
+                            ErrorDump.DumpError(ex);
                         }
                     }
                 }
@@ -734,9 +750,9 @@ namespace DORNEFEN.Data
                 {
                     try
                     {
-                        // Each attempt has its own token, so a cancelled token is not carried into
-                        // the next attempt.
-                        _cancellationTokenSource = new System.Threading.CancellationTokenSource(); 
+                        // The caller's source when one was handed in, so that cancelling it stops the
+                        // query; a cancelled source also stops the next attempt.
+                        _cancellationTokenSource ??= new System.Threading.CancellationTokenSource(); 
 
                         Result = await m_Cmd.ExecuteScalarAsync(_cancellationTokenSource.Token);
 
@@ -841,7 +857,7 @@ namespace DORNEFEN.Data
                 {
                     try
                     {
-                        _cancellationTokenSource = new System.Threading.CancellationTokenSource();
+                        _cancellationTokenSource ??= new System.Threading.CancellationTokenSource();
 
                         Result = await m_Cmd.ExecuteNonQueryAsync(_cancellationTokenSource.Token);
 

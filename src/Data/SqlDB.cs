@@ -239,7 +239,7 @@ namespace DORNEFEN.Data
             string xm_Key = string.Format("[{0}]", Key);
             try
             {
-                StreamReader sr = File.OpenText(sGlobals.gm_AppPath + "\\sql\\db.ini");
+                using StreamReader sr = File.OpenText(sGlobals.gm_AppPath + "\\sql\\db.ini");
                 string Line = "";
                 // Stops at the header line or at end of file. After end of file the next read is
                 // null, and the default stays.
@@ -290,7 +290,7 @@ namespace DORNEFEN.Data
             {
                 DbVersie++;
                 stUpdate("Update database naar V" + DbVersie.ToString());
-                Task.Delay(10);
+                Task.Delay(10).Wait();
 
                 // Scripts are grouped in folders of 100 versions. Version 1234 reads
                 // sql\Update\12\d1234.sql, and version 7 reads sql\Update\00\d0007.sql.
@@ -310,7 +310,7 @@ namespace DORNEFEN.Data
                         cmd.CommandTimeout = 600000;
                         foreach (string sPart in sParts)
                         {
-                            Task.Delay(10);
+                            Task.Delay(10).Wait();
                             // Pieces of ten characters or fewer are skipped. This drops the empty
                             // tail after the last semicolon and whitespace-only gaps, but a real
                             // statement that short is skipped too.
@@ -1559,9 +1559,8 @@ namespace DORNEFEN.Data
                     csBuilder.Encrypt = false;    
                     csBuilder.MultiSubnetFailover = true;
                     // Together with MultiSubnetFailover this targets availability-group listeners.
-                    // ReadOnly intent allows routing to a readable secondary where read-only
-                    // routing is configured.
-                    csBuilder.ApplicationIntent = ApplicationIntent.ReadOnly;
+                    // ReadWrite intent keeps the connection on the primary, which takes the writes.
+                    csBuilder.ApplicationIntent = ApplicationIntent.ReadWrite;
 
 
                 return csBuilder.ToString();

@@ -123,11 +123,12 @@ namespace DORNEFEN.Data
                 // gives default(T). DBNull.ToString() is empty, so a DB null on an int column
                 // yields 0, not an exception.
                 if (type != typeof(string) && string.IsNullOrEmpty(row?.ToString()?.Trim())) return default(T);
-                // Reference types and Nullable<X> are built with Activator.CreateInstance(type,
+                // A value that already is a T, such as a byte[], is returned as is. Other reference
+                // types and Nullable<X> are built with Activator.CreateInstance(type,
                 // row), so they need a constructor taking the raw value. For int? that is
                 // Nullable<int>(int). Plain value types and string go through Convert.ChangeType,
                 // so "42" in a varchar column becomes 42 for int.
-                return type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
+                return row is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
             }
             catch (Exception) { }
             return result;
@@ -145,7 +146,7 @@ namespace DORNEFEN.Data
                 Type type = typeof(T);
 
                 if (type != typeof(string) && string.IsNullOrEmpty(row?.ToString()?.Trim())) return default(T);
-                return type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
+                return row is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
             }
             catch (Exception)
             { }

@@ -98,9 +98,9 @@ namespace DORNEFEN.Data
                     // merging into it.
                     System.IO.File.Delete(fileName);
                 }
-                var file = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
-                // false leaves the stream open, and Close below ends it. If Write throws, the
-                // stream stays open until finalization.
+                using var file = new System.IO.FileStream(fileName, System.IO.FileMode.Create);
+                // false leaves the stream open, and Close below ends it; if Write throws, using
+                // closes it.
                 workbook.Write(file, false);
                 file.Close();
                 return true;

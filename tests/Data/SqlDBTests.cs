@@ -85,6 +85,9 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
 
         Assert.Equal(1, await db.ExecuteNonQueryPAsync("DELETE FROM Artikel WHERE Id = ?", null, 2));
         Assert.Equal(1, await db.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM Artikel WHERE Naam = ?", null, "Appel"));
+        var geannuleerd = new CancellationTokenSource();
+        geannuleerd.Cancel(); // the caller's source reaches the query
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => db.ExecuteScalarAsync<int>("SELECT COUNT(*) FROM Artikel", geannuleerd));
         Assert.Equal([1], await db.ExecuteQuery_ListAsync<int>("SELECT Id FROM Artikel WHERE Id < ?", null, 5));
         using var table = await db.ExecuteTableAsync("SELECT Naam FROM Artikel WHERE Id = ?", null, 1);
         Assert.Equal("Appel", Assert.Single(table.Rows).GetString(0));
@@ -104,7 +107,14 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
         Assert.Equal("Peer", Assert.Single(cmd.ToList<Artikel>(2m)).Naam);
         using var fout = db.CreateCommand();
         fout.CommandText = "SELECT Id FROM Ontbreekt";
-        Assert.Null(fout.ToList<Artikel>()); // a failed query
+        Assert.Equal(208, Assert.Throws<SqlException>(() => fout.ToList<Artikel>()).Number);
+        using var geenTabel = db.CreateCommand();
+        geenTabel.CommandText = "DELETE FROM Artikel WHERE Id = 9";
+        Assert.Null(geenTabel.ToList<Artikel>()); // no result set
+
+        using var telkens = db.CreateCommand();
+        telkens.CommandText = "SELECT Naam FROM Artikel WHERE Id = ?";
+        Assert.Equal(("Appel", "Peer"), (telkens.ExecuteScalar<string>(1), telkens.ExecuteScalar<string>(2)));
     }
 
     [Fact]
@@ -123,6 +133,7 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
         Assert.Equal("Appel", appel.GetString("NAAM", "?", false));
         Assert.Equal(1, appel.GetValue<int>("id", false));
         Assert.Equal("1", appel.GetValue<string>(0));
+        Assert.Equal(1.25m, appel.GetValue<object>("Prijs"));
         Assert.Throws<InvalidCastException>(() => appel.GetInt16("Id"));
 
         Assert.True(peer.IsDBNull("Code"));
@@ -141,7 +152,7 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
     }
 
     [Fact]
-    public void LoginFailuresAndMissingTables()
+    public async Task LoginFailuresAndMissingTables()
     {
         using var db = new SqlDB(Sql.NewDatabase("Leeg", false));
         using var wrong = new SqlDB(new SqlAdmin(Sql.Server, "Leeg", SqlServerFixture.Login, "fout", false, "001", "x"));
@@ -157,8 +168,9 @@ public class SqlDBTests(SqlServerFixture sql) : DataTestBase(sql)
         const string sql = "SELECT Id FROM Artikel";
         Assert.Equal(0, db.ExecuteQuery_int32(sql));
         Assert.Equal("", db.ExecuteQuery_string(sql));
-        Assert.Empty(db.ExecuteQuery_List<int>(sql));
-        Assert.Null(db.ExecuteTable<Artikel>(sql));
+        Assert.Equal(208, Assert.Throws<SqlException>(() => db.ExecuteQuery_List<int>(sql)).Number);
+        Assert.Equal(208, Assert.Throws<SqlException>(() => db.ExecuteTable<Artikel>(sql)).Number);
+        Assert.Equal(208, (await Assert.ThrowsAsync<SqlException>(() => db.ExecuteTableAsync(sql))).Number);
         Assert.Equal(0, db.ExecuteNonQueryP("DELETE FROM Artikel WHERE Id = ?", 1));
         Assert.Equal(208, Assert.Throws<SqlException>(() => db.ExecuteScalar<int>(sql)).Number);
 

@@ -32,8 +32,11 @@ public class TransactieTests(SqlServerFixture sql) : DataTestBase(sql)
         owner.SqlAdmin.SqlTransaction = null;
 
         // Outside a transaction the next NewDb lets the shared connection go.
-        using (owner.NewDb())
+        using (var third = owner.NewDb())
+        {
             Assert.Null(owner.SqlAdmin.SqlConnection);
+            Assert.Equal(ConnectionState.Open, third.Conn.State);
+        }
         Assert.Equal(ConnectionState.Closed, first.Conn.State);
 
         var plain = new BaseClassMain(Sql.NewDatabase("Los", false));
@@ -73,15 +76,15 @@ public class TransactieTests(SqlServerFixture sql) : DataTestBase(sql)
             conn.Open();
 
         var b = new SqlConnectionStringBuilder(admin.ConnectionString);
-        Assert.Equal((Sql.Server, "Verbinding", SqlServerFixture.Login, false, true, 10, ApplicationIntent.ReadOnly, true, sGlobals.gm_AppTitle),
+        Assert.Equal((Sql.Server, "Verbinding", SqlServerFixture.Login, false, true, 10, ApplicationIntent.ReadWrite, true, sGlobals.gm_AppTitle),
             (b.DataSource, b.InitialCatalog, b.UserID, b.IntegratedSecurity, b.MultipleActiveResultSets, b.ConnectTimeout, b.ApplicationIntent, b.MultiSubnetFailover, b.ApplicationName));
 
         admin.ApplicationName = "Kassa";
         admin.Servername = "elders";
         Assert.Equal(("elders", "Kassa"), (new SqlConnectionStringBuilder(admin.ConnectionString).DataSource, new SqlConnectionStringBuilder(admin.ConnectionString).ApplicationName));
         admin.Database = "Ander";
-        admin.RefreshConnectionString();
         Assert.Equal("Ander", new SqlConnectionStringBuilder(admin.ConnectionString).InitialCatalog);
+        Assert.Equal(ApplicationIntent.ReadWrite, new SqlConnectionStringBuilder(new SqlDB(admin).ConnectionString).ApplicationIntent);
 
         admin.ReturnLastDBInNewDB = true;
         var copy = admin.Copy();
