@@ -85,14 +85,16 @@ public class FormuleTests : IDisposable
     [Theory]
     // An unknown word: the position where each run of invalid characters starts.
     [InlineData("@Kostprijs * marge + 2 / korting", null, false, true, false, "13,25", "marge|korting")]
-    // The same words handed in as user variables; the trial evaluation runs.
-    [InlineData("@Kostprijs * marge + 2 / korting", "marge,korting", true, true, true, "", "")]
+    // The same words handed in as user variables; the trial evaluation runs (korting's trial value is 0).
+    [InlineData("@Kostprijs * marge + korting / 2", "marge,korting", true, true, true, "", "")]
     // German keywords of a German formula; a missing bracket; both checks run.
     [InlineData("(@Selbstkosten * 2", null, false, false, true, "", "")]
     // Mixed NL and DE is no language of its own: it is checked against the English words.
     [InlineData("@Selbstkosten * @Kostprijs", null, false, true, false, "0,16", "@Selbstkosten|@Kostprijs")]
     // A keyword that holds another ("Verkoopprijs", "Inkoopprijs") is masked as a whole.
     [InlineData("@Verkoopprijs1 * 0.9 + @Inkoopprijs", "@Inkoopprijs", true, true, true, "", "")]
+    // Known words that do not evaluate: the trial evaluation fails.
+    [InlineData("@Kostprijs * / 2", null, false, true, true, "", "")]
     public void ValidatesBracketsAndKnownWords(string formule, string vars, bool ok, bool braces, bool words, string positions, string invalid)
     {
         var v = new FormuleValidatie(formule, vars?.Split(',').ToList(), _taal);
@@ -110,14 +112,17 @@ public class FormuleTests : IDisposable
     [InlineData("Afronden(@Kostprijs / 4, 2)", 2.63)]
     // A whole value goes in as 17.0, so 17 / 100 is no integer division.
     [InlineData("@Kostprijs * (1 + @Opslag1 / 100)", 12.285)]
-    // A field without a parameter, and a text that does not evaluate, both give 0.
+    // A field without a parameter gives 0.
     [InlineData("@Kostprijs + @Verkoopprijs1", 0)]
-    [InlineData("@Kostprijs * / 2", 0)]
     public void CalculatesWithParameters(string formule, double expected)
     {
         var calc = new FormuleBerekening(formule, [new("@Kostprijs", 10.5), new("@Opslag1", 17), new("@Prijs", 1.125)], _taal);
         Assert.Equal((decimal)expected, calc.Calculate());
     }
+
+    [Fact]
+    public void ATextThatDoesNotEvaluateThrows() =>
+        Assert.Throws<InvalidOperationException>(() => new FormuleBerekening("@Kostprijs * / 2", [new("@Kostprijs", 10.5)], _taal).Calculate());
 
     [Fact]
     public void CachesCompiledFormulasPerDutchText()
@@ -134,6 +139,7 @@ public class FormuleTests : IDisposable
     {
         Assert.Equal(12.35, FormuleFunctions.AfrondenBoven(12.31, 0.05), 10);
         Assert.Equal(13, FormuleFunctions.AfrondenBoven(12.31, 0));
+        Assert.Equal(1.1, FormuleFunctions.AfrondenBoven(1.1, 0.01));   // already on the step
         Assert.Equal(1.24m, FormuleFunctions.AfrondenBovenDecimal(1.231m));
         Assert.Equal(2m, FormuleFunctions.AfrondenBovenDecimal(1.231m, -1));
         Assert.Equal(-3, FormuleFunctions.Afronden(-2.5, 0));

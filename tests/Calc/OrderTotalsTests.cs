@@ -75,13 +75,13 @@ public class OrderTotalsTests
         ot.AddFusthuur(20, 21, "E", "1", 9, "E", "T", true);
         ot.AddPvs(4, 21, "E", "1", 9, "E", "T", true);
         ot.AddEtiketTotaal(10, 21, "E", "1", 9, "E", "T", true);
-        Assert.Equal(0m, ot.RegelBedragBtwToeslag);   // a label line only serves as a base
+        Assert.Equal(0.9m, ot.RegelBedragBtwToeslag);   // 9% over the label's 10
         ot.AddHeffing(5, 21, "E", "1", 5, "Leges", 9, "E", "", true);   // no surcharge code, no surcharge
 
         Assert.Equal(2, ot.BtwCodes.Count);
         Assert.Equal((4.5m, 1.8m), (ot.BedragBtwHeffing("T", 0), ot.BedragBtwFusthuur("T")));
         Assert.Equal(85m, ot.BtwGrondslag("  1"));   // levies 55, rental 20, labels 10; PVS left out
-        Assert.Equal(89m * 0.21m + 50m * 0.09m, ot.TotaalBedragBtw);
+        Assert.Equal(89m * 0.21m + 60m * 0.09m, ot.TotaalBedragBtw);
         ot.ClearHeffingen();
         ot.ClearFusthuur();
         Assert.Equal(10m, ot.BtwGrondslag("  1"));

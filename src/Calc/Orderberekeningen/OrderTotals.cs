@@ -186,14 +186,10 @@ public class OrderTotals
         }
 
         btwTotal.BedragEtiketTotaal += this.RegelBedragExBtwExKorting;
-        // This second CalcLine call zeroes the line values, so the surcharge lines below see a net
-        // amount of 0 and RegelBedragBtwToeslag ends as 0.
         if (toeslagRde)
         {
-            // Label totals book no VAT amount per code; their VAT only comes out of
-            // TotaalBedragBtw and BtwBedrag through the percentage.
-            CalcLine(amount, 1, 0, 0, 0, btwPercentage, btwType, 0, null, 0, true);
-
+            // Label totals book no VAT amount per code; their VAT, and the surcharge VAT over the
+            // base booked below, only come out of TotaalBedragBtw through the percentage.
             if (_btwTotals.ContainsKey(toeslagBtwCode))
                 btwTotal = _btwTotals[toeslagBtwCode];
             else
@@ -204,6 +200,10 @@ public class OrderTotals
 
             RegelBedragBasisBTWToeslag = RegelBedragExBtwExKorting;
             RegelBedragBtwToeslag = RegelBedragExBtwExKorting * (toeslagBtwPercentage / 100);
+            btwTotal.BasisBWTToeslag += this.RegelBedragBasisBTWToeslag;
+
+            // The surcharge base is taken above; this second CalcLine call then zeroes the line values.
+            CalcLine(amount, 1, 0, 0, 0, btwPercentage, btwType, 0, null, 0, true);
         }
     }
 

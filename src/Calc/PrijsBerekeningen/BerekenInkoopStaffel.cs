@@ -1,6 +1,7 @@
 using System.Text;
 using DORNEFEN.Base;
 using DORNEFEN.Core;
+using DORNEFEN.Core.Helpers;
 
 namespace DORNEFEN.Calc.PrijsBerekeningen
 {
@@ -109,7 +110,7 @@ namespace DORNEFEN.Calc.PrijsBerekeningen
                 _verkoopprijs2 = model.Verkoopprijs2;
                 _verkoopprijs3 = model.Verkoopprijs3;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 StringBuilder sb = new();
 
@@ -117,6 +118,7 @@ namespace DORNEFEN.Calc.PrijsBerekeningen
                 {
                     sb.AppendLine($"StaffelID {staffel.StaffelID} - PrijsVanaf {staffel.PrijsVanaf} - PrijsTM {staffel.PrijsTM}");
                 }
+                ErrorDump.DumpError(new Exception(sb.ToString(), ex));
             }
         }
 
@@ -149,7 +151,7 @@ namespace DORNEFEN.Calc.PrijsBerekeningen
                 _verkoopprijs2 = model.Verkoopprijs2;
                 _verkoopprijs3 = model.Verkoopprijs3;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
                 StringBuilder sb = new();
 
@@ -157,6 +159,7 @@ namespace DORNEFEN.Calc.PrijsBerekeningen
                 {
                     sb.AppendLine($"StaffelID {staffel.StaffelID} - PrijsVanaf {staffel.PrijsVanaf} - PrijsTM {staffel.PrijsTM}");
                 }
+                ErrorDump.DumpError(new Exception(sb.ToString(), ex));
             }
         }
 

@@ -75,7 +75,7 @@ public class FormuleBerekening
 
     /// <summary>
     /// Replaces each parameter's field name with its value, then evaluates the result. It returns 0
-    /// on failure, so 0 can mean either an error or a real result.
+    /// when a field has no parameter, and throws when the text does not evaluate.
     /// </summary>
     public decimal Calculate()
     {
@@ -109,7 +109,7 @@ public class FormuleBerekening
         catch (Exception ex)
         {
             string t = ex.InnerException?.Message ?? ex.Message + System.Environment.NewLine + "formule: " + s_evalString;
-            return 0;
+            throw new InvalidOperationException(t, ex);
         }
 
         return dResult;

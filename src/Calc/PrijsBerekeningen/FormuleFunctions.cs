@@ -15,7 +15,8 @@ public static class FormuleFunctions
         {
             remain = 1 / precision;
         }
-        result = Math.Ceiling(number * remain) / remain;
+        // In decimal, so a value already on the step (1.1 with precision 0.01) stays on it.
+        result = (double)(Math.Ceiling((decimal)number * (decimal)remain) / (decimal)remain);
         return result;
     }
 

@@ -175,8 +175,7 @@ public class FormuleValidatie
     }
 
     /// <summary>
-    /// The evaluation step. Calculate catches its own exceptions and returns 0, so this reports
-    /// true unless something outside the evaluation throws.
+    /// The evaluation step: false when Calculate throws because the formula does not evaluate.
     /// </summary>
     public bool ValidateParameters()
     {
