@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DORNEFEN.Tests.Files;
 
-// Job 16, through the kernel32 stand-in on Linux (stubs/kernel32), on a folder tree made per test.
+// FastFileInfo through the kernel32 stand-in on Linux (stubs/kernel32), on a folder tree made per test.
 public class FastFileInfoTests : IDisposable
 {
 	private readonly string root = Directory.CreateTempSubdirectory("ffi").FullName;

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace DORNEFEN.Tests.Files;
 
-// Job 17, through System.Drawing.Common on libgdiplus, on images made per test.
+// ImageHandler through System.Drawing.Common on libgdiplus, on images made per test.
 public class ImageHandlerTests : IDisposable
 {
 	private readonly string dir = Directory.CreateTempSubdirectory("img").FullName;
