@@ -108,7 +108,7 @@ namespace DORNEFEN.Data
             T result = default(T);
             try
             {
-                object row = new object();
+                object row;
                 Type type = typeof(T);
                 if (caseSensitive == false)
                 {
