@@ -108,27 +108,27 @@ namespace DORNEFEN.Data
             T result = default(T);
             try
             {
-                object row;
+                object fieldValue;
                 Type type = typeof(T);
                 if (caseSensitive == false)
                 {
-                    row = m_Row[GetColumnIndex(Kolom)];
+                    fieldValue = m_Row[GetColumnIndex(Kolom)];
                 }
                 else
                 {
-                    row = m_Row[Kolom];
+                    fieldValue = m_Row[Kolom];
                 }
 
                 // For every target except string, a null, DBNull, empty or whitespace-only value
                 // gives default(T). DBNull.ToString() is empty, so a DB null on an int column
                 // yields 0, not an exception.
-                if (type != typeof(string) && string.IsNullOrEmpty(row?.ToString()?.Trim())) return default(T);
+                if (type != typeof(string) && string.IsNullOrEmpty(fieldValue?.ToString()?.Trim())) return default(T);
                 // A value that already is a T, such as a byte[], is returned as is. Other reference
                 // types and Nullable<X> are built with Activator.CreateInstance(type,
-                // row), so they need a constructor taking the raw value. For int? that is
+                // fieldValue), so they need a constructor taking the raw value. For int? that is
                 // Nullable<int>(int). Plain value types and string go through Convert.ChangeType,
                 // so "42" in a varchar column becomes 42 for int.
-                return row is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
+                return fieldValue is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, fieldValue) : (T)Convert.ChangeType(fieldValue, typeof(T));
             }
             catch (Exception) { }
             return result;
@@ -142,11 +142,11 @@ namespace DORNEFEN.Data
             T result = default(T);
             try
             {
-                object row = m_Row[Index];
+                object fieldValue = m_Row[Index];
                 Type type = typeof(T);
 
-                if (type != typeof(string) && string.IsNullOrEmpty(row?.ToString()?.Trim())) return default(T);
-                return row is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, row) : (T)Convert.ChangeType(row, typeof(T));
+                if (type != typeof(string) && string.IsNullOrEmpty(fieldValue?.ToString()?.Trim())) return default(T);
+                return fieldValue is T value ? value : type != typeof(string) && (type.IsValueType == false || Nullable.GetUnderlyingType(type) != null) ? (T)Activator.CreateInstance(type, fieldValue) : (T)Convert.ChangeType(fieldValue, typeof(T));
             }
             catch (Exception)
             { }
