@@ -1257,8 +1257,8 @@ namespace DORNEFEN.Data
                         cmd.CommandText = "SELECT COUNT(Instelling) FROM Instellingen WHERE Instelling=@Instelling AND Bedrijfscode=@Bedrijfscode";
                         cmd.Parameters.AddWithValue("@Instelling", Instelling);
                         cmd.Parameters.AddWithValue("@Bedrijfscode", bedrijfscode);
-                        var test = cmd.ExecuteScalar();
-                        if ((int)test == 1)
+                        var aantal = cmd.ExecuteScalar();
+                        if ((int)aantal == 1)
                             cmd.CommandText = "UPDATE Instellingen SET Waarde=@Waarde WHERE Instelling=@Instelling AND Bedrijfscode=@Bedrijfscode";
                         else
                             cmd.CommandText = "INSERT INTO Instellingen(Instelling,Waarde, Bedrijfscode) VALUES (@Instelling,@Waarde, @Bedrijfscode)";
@@ -1352,8 +1352,8 @@ namespace DORNEFEN.Data
                         cmd.CommandText = "SELECT COUNT(Instelling) FROM GebruikersInstellingen WITH(NOLOCK) WHERE Instelling=@Instelling AND Gebruikersnaam=@Gebruiker";
                         cmd.Parameters.AddWithValue("@Instelling", Instelling);
                         cmd.Parameters.AddWithValue("@Gebruiker", sGlobals.gm_Username);
-                        int tst = (int)cmd.ExecuteScalar();
-                        if (tst == 1)
+                        int aantal = (int)cmd.ExecuteScalar();
+                        if (aantal == 1)
                             cmd.CommandText = "UPDATE GebruikersInstellingen SET Waarde=@Waarde WHERE Instelling=@Instelling AND Gebruikersnaam=@Gebruiker";
                         else
                             cmd.CommandText = "INSERT INTO GebruikersInstellingen(Gebruikersnaam,Instelling,Waarde) VALUES (@Gebruiker,@Instelling,@Waarde)";
