@@ -236,14 +236,14 @@ namespace DORNEFEN.Data
         public int LeesDBIni(string Key)
         {
             int retval = 1;
-            string xm_Key = string.Format("[{0}]", Key);
+            string sHeader = string.Format("[{0}]", Key);
             try
             {
                 using StreamReader sr = File.OpenText(sGlobals.gm_AppPath + "\\sql\\db.ini");
                 string Line = "";
                 // Stops at the header line or at end of file. After end of file the next read is
                 // null, and the default stays.
-                while ((Line = sr.ReadLine()) != null && Line != xm_Key)
+                while ((Line = sr.ReadLine()) != null && Line != sHeader)
                 { }
                 Line = sr.ReadLine();
                 // A line shorter than six characters throws here and also falls back to 1.
