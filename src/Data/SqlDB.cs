@@ -357,9 +357,9 @@ namespace DORNEFEN.Data
         {
             // The archive database name is the global prefix followed by the current database
             // name. Both must be set in sGlobals first.
-            string sCurrentAdmin = sGlobals.gm_ArchdbPrefix + sGlobals.gm_CurrentAdmin;
+            string sArchiveDB = sGlobals.gm_ArchdbPrefix + sGlobals.gm_CurrentAdmin;
             // Leaves the archive untouched when no database of that name exists.
-            if (ExecuteScalar<int>("SELECT DB_ID(?)", sCurrentAdmin) == 0)
+            if (ExecuteScalar<int>("SELECT DB_ID(?)", sArchiveDB) == 0)
                 return;
             string srSyncArchiveSchema = File.ReadAllText(sGlobals.gm_AppPath + "\\sql\\SyncArchiveSchema.sql");
             using (var cmd = CreateCommand())
@@ -367,7 +367,7 @@ namespace DORNEFEN.Data
                 // Every [ArchDB] in the sync script is replaced by the archive name. The whole
                 // file then runs as one batch: unlike the update scripts it is not split on
                 // semicolons. A SqlException from it is ignored.
-                srSyncArchiveSchema = srSyncArchiveSchema.Replace("[ArchDB]", sCurrentAdmin);
+                srSyncArchiveSchema = srSyncArchiveSchema.Replace("[ArchDB]", sArchiveDB);
                 try
                 {
                     cmd.CommandText = srSyncArchiveSchema;
