@@ -619,7 +619,7 @@ namespace DORNEFEN.Data
 
         public decimal ExecuteQuery_decimal(string sSQL, SqlConnection conn, SqlTransaction trans = null)
         {
-            decimal retval = (decimal)0;
+            decimal retval = 0;
             using (var cmd = CreateCommand())
             {
                 cmd.CommandText = sSQL;
@@ -1150,7 +1150,7 @@ namespace DORNEFEN.Data
         public async System.Threading.Tasks.Task<decimal> ExecuteQuery_decimalAsync(string sSQL, SqlConnection conn,
             CancellationTokenSource cancellationTokenSource = null, SqlTransaction trans = null)
         {
-            decimal retval = (decimal)0;
+            decimal retval = 0;
             if (cancellationTokenSource == null) cancellationTokenSource = new CancellationTokenSource();
             using (var cmd = CreateCommand(cancellationTokenSource))
             {
