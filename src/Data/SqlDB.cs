@@ -1209,7 +1209,7 @@ namespace DORNEFEN.Data
         /// Company settings default to company code "001". Returns null when the setting is missing
         /// or on a SqlException.
         /// </summary>
-        public string LeesParameter(string Instelling, string bedrijfscode = "001")
+        public string LeesParameter(string Instelling, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             return LeesParameter(Instelling, null, bedrijfscode);
         }
@@ -1234,7 +1234,7 @@ namespace DORNEFEN.Data
 
         }
 
-        public void SchrijfParameter(string Instelling, string sWaarde, string bedrijfscode = "001")
+        public void SchrijfParameter(string Instelling, string sWaarde, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             SchrijfParameter(Instelling, sWaarde, null, bedrijfscode);
         }
