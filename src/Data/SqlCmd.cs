@@ -304,7 +304,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -452,7 +451,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         if (!NoErrorDump)
                             ErrorDump.DumpError(ex);
                         throw;
@@ -580,7 +578,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -685,7 +682,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -791,7 +787,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -899,7 +894,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         if (!NoErrorDump)
                             ErrorDump.DumpError(ex);
                         throw;
