@@ -479,13 +479,13 @@ namespace DORNEFEN.Data
         /// </summary>
         public IEnumerable<T> ToList<T>(params object[] args) where T : class, new()
         {
-            var mp = new Mapper<T>();
+            var mapper = new Mapper<T>();
             var table = this.ToTable(args);
             if (table.Table == null)
             {
                 return null;
             }
-            return mp.Map(table.Table);
+            return mapper.Map(table.Table);
         }
      
         /// <summary>
