@@ -36,8 +36,7 @@ namespace DORNEFEN.Data
             // Required joins an ambient transaction when one exists. In that case these options
             // must agree with the outer one, or the constructor throws. Async flow lets the scope
             // survive await continuations.
-            var transaction = new TransactionScope(TransactionScopeOption.Required, transactionOptions, TransactionScopeAsyncFlowOption.Enabled);
-            return transaction;
+            return new TransactionScope(TransactionScopeOption.Required, transactionOptions, TransactionScopeAsyncFlowOption.Enabled);
         }
 
         public static TransactionOptions TransactionOptions()
