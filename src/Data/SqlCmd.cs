@@ -304,7 +304,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -452,7 +451,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         if (!NoErrorDump)
                             ErrorDump.DumpError(ex);
                         throw;
@@ -481,13 +479,13 @@ namespace DORNEFEN.Data
         /// </summary>
         public IEnumerable<T> ToList<T>(params object[] args) where T : class, new()
         {
-            var mp = new Mapper<T>();
+            var mapper = new Mapper<T>();
             var table = this.ToTable(args);
             if (table.Table == null)
             {
                 return null;
             }
-            return mp.Map(table.Table);
+            return mapper.Map(table.Table);
         }
      
         /// <summary>
@@ -580,7 +578,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -685,7 +682,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -791,7 +787,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         ErrorDump.DumpError(ex);
                         throw;
                     }
@@ -899,7 +894,6 @@ namespace DORNEFEN.Data
                     }
                     catch (Exception ex)
                     {
-                        Retry = false;
                         if (!NoErrorDump)
                             ErrorDump.DumpError(ex);
                         throw;

@@ -236,14 +236,14 @@ namespace DORNEFEN.Data
         public int LeesDBIni(string Key)
         {
             int retval = 1;
-            string xm_Key = string.Format("[{0}]", Key);
+            string sHeader = string.Format("[{0}]", Key);
             try
             {
                 using StreamReader sr = File.OpenText(sGlobals.gm_AppPath + "\\sql\\db.ini");
                 string Line = "";
                 // Stops at the header line or at end of file. After end of file the next read is
                 // null, and the default stays.
-                while ((Line = sr.ReadLine()) != null && Line != xm_Key)
+                while ((Line = sr.ReadLine()) != null && Line != sHeader)
                 { }
                 Line = sr.ReadLine();
                 // A line shorter than six characters throws here and also falls back to 1.
@@ -357,9 +357,9 @@ namespace DORNEFEN.Data
         {
             // The archive database name is the global prefix followed by the current database
             // name. Both must be set in sGlobals first.
-            string sCurrentAdmin = sGlobals.gm_ArchdbPrefix + sGlobals.gm_CurrentAdmin;
+            string sArchiveDB = sGlobals.gm_ArchdbPrefix + sGlobals.gm_CurrentAdmin;
             // Leaves the archive untouched when no database of that name exists.
-            if (ExecuteScalar<int>("SELECT DB_ID(?)", sCurrentAdmin) == 0)
+            if (ExecuteScalar<int>("SELECT DB_ID(?)", sArchiveDB) == 0)
                 return;
             string srSyncArchiveSchema = File.ReadAllText(sGlobals.gm_AppPath + "\\sql\\SyncArchiveSchema.sql");
             using (var cmd = CreateCommand())
@@ -367,7 +367,7 @@ namespace DORNEFEN.Data
                 // Every [ArchDB] in the sync script is replaced by the archive name. The whole
                 // file then runs as one batch: unlike the update scripts it is not split on
                 // semicolons. A SqlException from it is ignored.
-                srSyncArchiveSchema = srSyncArchiveSchema.Replace("[ArchDB]", sCurrentAdmin);
+                srSyncArchiveSchema = srSyncArchiveSchema.Replace("[ArchDB]", sArchiveDB);
                 try
                 {
                     cmd.CommandText = srSyncArchiveSchema;
@@ -619,7 +619,7 @@ namespace DORNEFEN.Data
 
         public decimal ExecuteQuery_decimal(string sSQL, SqlConnection conn, SqlTransaction trans = null)
         {
-            decimal retval = (decimal)0;
+            decimal retval = 0;
             using (var cmd = CreateCommand())
             {
                 cmd.CommandText = sSQL;
@@ -1150,7 +1150,7 @@ namespace DORNEFEN.Data
         public async System.Threading.Tasks.Task<decimal> ExecuteQuery_decimalAsync(string sSQL, SqlConnection conn,
             CancellationTokenSource cancellationTokenSource = null, SqlTransaction trans = null)
         {
-            decimal retval = (decimal)0;
+            decimal retval = 0;
             if (cancellationTokenSource == null) cancellationTokenSource = new CancellationTokenSource();
             using (var cmd = CreateCommand(cancellationTokenSource))
             {
@@ -1209,7 +1209,7 @@ namespace DORNEFEN.Data
         /// Company settings default to company code "001". Returns null when the setting is missing
         /// or on a SqlException.
         /// </summary>
-        public string LeesParameter(string Instelling, string bedrijfscode = "001")
+        public string LeesParameter(string Instelling, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             return LeesParameter(Instelling, null, bedrijfscode);
         }
@@ -1234,7 +1234,7 @@ namespace DORNEFEN.Data
 
         }
 
-        public void SchrijfParameter(string Instelling, string sWaarde, string bedrijfscode = "001")
+        public void SchrijfParameter(string Instelling, string sWaarde, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             SchrijfParameter(Instelling, sWaarde, null, bedrijfscode);
         }
@@ -1257,8 +1257,8 @@ namespace DORNEFEN.Data
                         cmd.CommandText = "SELECT COUNT(Instelling) FROM Instellingen WHERE Instelling=@Instelling AND Bedrijfscode=@Bedrijfscode";
                         cmd.Parameters.AddWithValue("@Instelling", Instelling);
                         cmd.Parameters.AddWithValue("@Bedrijfscode", bedrijfscode);
-                        var test = cmd.ExecuteScalar();
-                        if ((int)test == 1)
+                        var aantal = cmd.ExecuteScalar();
+                        if ((int)aantal == 1)
                             cmd.CommandText = "UPDATE Instellingen SET Waarde=@Waarde WHERE Instelling=@Instelling AND Bedrijfscode=@Bedrijfscode";
                         else
                             cmd.CommandText = "INSERT INTO Instellingen(Instelling,Waarde, Bedrijfscode) VALUES (@Instelling,@Waarde, @Bedrijfscode)";
@@ -1352,8 +1352,8 @@ namespace DORNEFEN.Data
                         cmd.CommandText = "SELECT COUNT(Instelling) FROM GebruikersInstellingen WITH(NOLOCK) WHERE Instelling=@Instelling AND Gebruikersnaam=@Gebruiker";
                         cmd.Parameters.AddWithValue("@Instelling", Instelling);
                         cmd.Parameters.AddWithValue("@Gebruiker", sGlobals.gm_Username);
-                        int tst = (int)cmd.ExecuteScalar();
-                        if (tst == 1)
+                        int aantal = (int)cmd.ExecuteScalar();
+                        if (aantal == 1)
                             cmd.CommandText = "UPDATE GebruikersInstellingen SET Waarde=@Waarde WHERE Instelling=@Instelling AND Gebruikersnaam=@Gebruiker";
                         else
                             cmd.CommandText = "INSERT INTO GebruikersInstellingen(Gebruikersnaam,Instelling,Waarde) VALUES (@Gebruiker,@Instelling,@Waarde)";
