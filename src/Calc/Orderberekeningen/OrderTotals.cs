@@ -501,12 +501,12 @@ public class OrderTotals
     private void CalcLine(decimal amount, decimal aantal, decimal korting, decimal aantalFust,
         decimal fustPrijs, decimal btwPercentage, string btwType, decimal fustBtwPercentage, string fustBtwType, decimal zendKosten = 0, bool btwtoeslagRde = false)
     {
-        decimal num = amount * aantal + zendKosten;
+        decimal bruto = amount * aantal + zendKosten;
         // Type "E" means the price excludes VAT; any other value is treated as VAT-inclusive and
         // the VAT is pulled out of the gross.
         if (btwType == "E")
         {
-            this.RegelBedragExBtwExKorting = Math.Round(num, 2, MidpointRounding.AwayFromZero);
+            this.RegelBedragExBtwExKorting = Math.Round(bruto, 2, MidpointRounding.AwayFromZero);
             this.RegelBedragKorting = this.RegelBedragExBtwExKorting * (korting / 100M);
             this.RegelBedragBtw = (this.RegelBedragExBtwExKorting - this.RegelBedragKorting) * (btwPercentage / 100M);
             this.RegelBedragFust = aantalFust * fustPrijs;
@@ -515,26 +515,26 @@ public class OrderTotals
         {
             if (_kortingInclusiefBtw)
             {
-                this.RegelBedragKorting = num * (korting / 100M);
+                this.RegelBedragKorting = bruto * (korting / 100M);
 
                 // Here the discount is taken off the VAT-inclusive gross before VAT is extracted.
                 // Example: gross 121, 10% discount, 21% VAT gives (121 - 12.10) / 121 * 21 = 18.9.
-                this.RegelBedragBtw = (num - this.RegelBedragKorting) / (100M + btwPercentage) * btwPercentage;
+                this.RegelBedragBtw = (bruto - this.RegelBedragKorting) / (100M + btwPercentage) * btwPercentage;
                 this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 5,
                     MidpointRounding.AwayFromZero);
 
-                this.RegelBedragExBtwExKorting = num - this.RegelBedragBtw;
+                this.RegelBedragExBtwExKorting = bruto - this.RegelBedragBtw;
             }
             else
             {
                 // Here VAT is extracted from the undiscounted gross and then scaled down by the
                 // discount below. Example: 121 at 21% gives 21.00 VAT, 100.00 ex VAT; a 10%
                 // discount then gives a discount of 10.00 and VAT of 18.90.
-                this.RegelBedragBtw = num / (100M + btwPercentage) * btwPercentage;
+                this.RegelBedragBtw = bruto / (100M + btwPercentage) * btwPercentage;
                 this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 2,
                     MidpointRounding.AwayFromZero);
 
-                this.RegelBedragExBtwExKorting = num - this.RegelBedragBtw;
+                this.RegelBedragExBtwExKorting = bruto - this.RegelBedragBtw;
                 this.RegelBedragKorting = this.RegelBedragExBtwExKorting * (korting / 100M);
                 this.RegelBedragKorting = Math.Round(this.RegelBedragKorting, 2,
                     MidpointRounding.AwayFromZero);
@@ -547,7 +547,7 @@ public class OrderTotals
         }
 
         this.RegelNettoPrijs = amount * (1M - korting / 100M);
-        this.RegelBedragGoederen = num;
+        this.RegelBedragGoederen = bruto;
         // An empty or null fustBtwType leaves RegelBedragFustBtw as it was from the previous line;
         // the 4-decimal rounding below still applies to it.
         if (fustBtwType != null && !fustBtwType.Equals(string.Empty))
