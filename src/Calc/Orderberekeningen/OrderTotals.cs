@@ -504,7 +504,7 @@ public class OrderTotals
         decimal bruto = amount * aantal + zendKosten;
         // Type "E" means the price excludes VAT; any other value is treated as VAT-inclusive and
         // the VAT is pulled out of the gross.
-        if (btwType == "E")
+        if (btwType == Core.sGlobals.BtwType_Exclusief)
         {
             this.RegelBedragExBtwExKorting = Math.Round(bruto, 2, MidpointRounding.AwayFromZero);
             this.RegelBedragKorting = this.RegelBedragExBtwExKorting * (korting / 100M);
@@ -553,13 +553,13 @@ public class OrderTotals
         if (fustBtwType != null && !fustBtwType.Equals(string.Empty))
             switch (fustBtwType)
             {
-                case "I":
+                case Core.sGlobals.BtwType_Inclusief:
                     // For inclusive crate prices, VAT is split out and the crate amount becomes
                     // net. Example: 12.10 at 21% gives 2.10 VAT and 10.00 net.
                     this.RegelBedragFustBtw = this.RegelBedragFust / (100M + fustBtwPercentage) * fustBtwPercentage;
                     this.RegelBedragFust -= this.RegelBedragFustBtw;
                     break;
-                case "E":
+                case Core.sGlobals.BtwType_Exclusief:
                     this.RegelBedragFustBtw = this.RegelBedragFust * (fustBtwPercentage / 100M);
                     break;
             }
@@ -568,7 +568,7 @@ public class OrderTotals
         // for inclusive ones, so inclusive lines keep more precision until they are totalled.
         this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 4, MidpointRounding.AwayFromZero);
         this.RegelBedragFustBtw = Math.Round(this.RegelBedragFustBtw, 4, MidpointRounding.AwayFromZero);
-        if (btwType == "E")
+        if (btwType == Core.sGlobals.BtwType_Exclusief)
         {
             this.RegelBedragExBtwExKorting = Math.Round(this.RegelBedragExBtwExKorting, 2,
                 MidpointRounding.AwayFromZero);
