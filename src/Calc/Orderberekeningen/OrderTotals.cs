@@ -837,22 +837,22 @@ public class OrderTotals
     /// </summary>
     public decimal BtwGrondslag(string key)
     {
-        decimal num = this._btwTotals[key].BedragExBtwExKorting - this._btwTotals[key].BedragKorting;
+        decimal grondslag = this._btwTotals[key].BedragExBtwExKorting - this._btwTotals[key].BedragKorting;
         if (this.PercentageFactuurCommissie != 0M)
         {
-            decimal d = num * (this.PercentageFactuurCommissie / 100M);
-            num += Math.Round(d, 2, MidpointRounding.AwayFromZero);
+            decimal commissie = grondslag * (this.PercentageFactuurCommissie / 100M);
+            grondslag += Math.Round(commissie, 2, MidpointRounding.AwayFromZero);
         }
 
-        num += this._btwTotals[key].BedragHeffing.Sum();
-        num += this._btwTotals[key].BedragFustMeermalig;
-        num += this._btwTotals[key].BedragFustEenmalig;
-        num += this._btwTotals[key].BedragFustEenmaligVerrekening;
-        num += this._btwTotals[key].BedragFustretour;
-        num += this._btwTotals[key].BedragFusthuur;
-        num += this._btwTotals[key].BedragEtiketTotaal;
+        grondslag += this._btwTotals[key].BedragHeffing.Sum();
+        grondslag += this._btwTotals[key].BedragFustMeermalig;
+        grondslag += this._btwTotals[key].BedragFustEenmalig;
+        grondslag += this._btwTotals[key].BedragFustEenmaligVerrekening;
+        grondslag += this._btwTotals[key].BedragFustretour;
+        grondslag += this._btwTotals[key].BedragFusthuur;
+        grondslag += this._btwTotals[key].BedragEtiketTotaal;
 
-        return num;
+        return grondslag;
     }
 
     public decimal BtwBedrag(string key)
