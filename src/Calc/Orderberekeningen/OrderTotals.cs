@@ -857,8 +857,7 @@ public class OrderTotals
 
     public decimal BtwBedrag(string key)
     {
-        decimal num = this.BtwGrondslag(key);
-        return num * (this._btwTotals[key].PercBtw / 100M);
+        return this.BtwGrondslag(key) * (this._btwTotals[key].PercBtw / 100M);
     }
 
     public decimal BtwBedragGoederen(string key)
