@@ -797,15 +797,15 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0M;
+            decimal commissie = 0M;
             if (this.PercentageFactuurCommissie == 0M)
-                return num;
+                return commissie;
 
             decimal basis = (this.TotaalBedragExBtwExKorting - this.TotaalBedragKorting);
 
-            num = basis *
+            commissie = basis *
                   (this.PercentageFactuurCommissie / 100M);
-            return num;
+            return commissie;
         }
     }
 
@@ -813,13 +813,13 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal pvs = 0.0M;
             if (this.PercentagePvs == 0.0M)
-                return num;
+                return pvs;
             decimal basis = (this.TotaalBedragExBtwExKorting - this.TotaalBedragKorting);
 
-            num = basis * (this.PercentagePvs / 100M);
-            return num;
+            pvs = basis * (this.PercentagePvs / 100M);
+            return pvs;
         }
     }
 
