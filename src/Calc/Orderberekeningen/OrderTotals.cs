@@ -285,7 +285,7 @@ public class OrderTotals
     public void SubtractAmountToeslag(string btwCode, string btwType, decimal btwPercentage, string fustbtwCode,
         string fustbtwType, decimal fustbtwPercentage)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         if (!String.IsNullOrEmpty(fustbtwCode))
         {
             if (_btwTotals.ContainsKey(fustbtwCode))
@@ -328,7 +328,7 @@ public class OrderTotals
     public void AddAmountToeslag(string btwCode, string btwType, decimal btwPercentage, string fustbtwCode,
         string fustbtwType, decimal fustbtwPercentage)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         if (!String.IsNullOrEmpty(fustbtwCode))
         {
             if (_btwTotals.ContainsKey(fustbtwCode))
@@ -368,7 +368,7 @@ public class OrderTotals
         string fustBtwCode, bool eenmaligFust, decimal zendKosten = 0)
 
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         btwCode = btwCode?.Trim().PadLeft(3, ' ');
         fustBtwCode = fustBtwCode?.Trim().PadLeft(3, ' ');
         CalcLine(amount, aantal, korting, aantalFust, fustPrijs, btwPercentage, btwType, fustBtwPercentage, fustBtwType,
@@ -440,7 +440,7 @@ public class OrderTotals
         decimal btwPercentage, string btwType, string btwCode, decimal fustBtwPercentage, string fustBtwType,
         string fustBtwCode, bool eenmaligFust, decimal zendKosten = 0)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
 
         // The early return comes before CalcLine, so the Regel* values stay those of the previous
         // line.
