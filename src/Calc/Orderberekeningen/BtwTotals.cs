@@ -27,8 +27,7 @@ public class BtwTotals : HashList
     {
         get
         {
-            object val = base[index];
-            return (BtwTotal)val;
+            return (BtwTotal)base[index];
         }
         set
         {
