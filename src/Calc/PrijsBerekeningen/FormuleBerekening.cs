@@ -79,7 +79,7 @@ public class FormuleBerekening
     /// </summary>
     public decimal Calculate()
     {
-        decimal dResult = 0;
+        decimal dResult;
 
         var nfi = new System.Globalization.NumberFormatInfo();
         // A fixed "." separator keeps the substituted numbers parseable whatever the current
