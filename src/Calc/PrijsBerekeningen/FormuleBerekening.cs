@@ -108,8 +108,8 @@ public class FormuleBerekening
         }
         catch (Exception ex)
         {
-            string t = ex.InnerException?.Message ?? ex.Message + System.Environment.NewLine + "formule: " + s_evalString;
-            throw new InvalidOperationException(t, ex);
+            string message = ex.InnerException?.Message ?? ex.Message + System.Environment.NewLine + "formule: " + s_evalString;
+            throw new InvalidOperationException(message, ex);
         }
 
         return dResult;
