@@ -9,15 +9,13 @@ public static class FormuleFunctions
     /// </summary>
     public static double AfrondenBoven(double number, double precision = 1)
     {
-        double result = 0;
         double remain = 1;
         if (precision > 0)
         {
             remain = 1 / precision;
         }
         // In decimal, so a value already on the step (1.1 with precision 0.01) stays on it.
-        result = (double)(Math.Ceiling((decimal)number * (decimal)remain) / (decimal)remain);
-        return result;
+        return (double)(Math.Ceiling((decimal)number * (decimal)remain) / (decimal)remain);
     }
 
     /// <summary>
