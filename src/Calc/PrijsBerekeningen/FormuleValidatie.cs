@@ -87,10 +87,8 @@ public class FormuleValidatie
 
     public bool ValidateBraces()
     {
-        bool result = false;
         // This only compares counts, so ")(" passes.
-        result = m_BraceMatchOK = m_Formule.Count(a => a == '(') == m_Formule.Count(a => a == ')');
-        return result;
+        return m_BraceMatchOK = m_Formule.Count(a => a == '(') == m_Formule.Count(a => a == ')');
     }
 
     public bool BraceMatchOK
@@ -103,7 +101,7 @@ public class FormuleValidatie
 
     public bool ValidateKeyWords()
     {
-        bool result = false;
+        bool result;
         var f = m_Formule;
         // A longer keyword is masked before a shorter one, so "Verkoopprijs" is not masked inside
         // "@Verkoopprijs1".
