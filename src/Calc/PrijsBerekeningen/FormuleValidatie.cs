@@ -57,9 +57,9 @@ public class FormuleValidatie
         }
         if (userVariables is not null)
         {
-            var l_v = m_Keywords.ToList();
-            l_v.AddRange(userVariables);
-            m_Keywords = l_v.ToArray();
+            var keywords = m_Keywords.ToList();
+            keywords.AddRange(userVariables);
+            m_Keywords = keywords.ToArray();
             for (var i = 0; i < userVariables.Count; i += 1)
             {
                 // The values are 0.1 times (i-1), so the first user variable gets -0.1.
@@ -102,33 +102,33 @@ public class FormuleValidatie
     public bool ValidateKeyWords()
     {
         bool result;
-        var f = m_Formule;
+        var masked = m_Formule;
         // A longer keyword is masked before a shorter one, so "Verkoopprijs" is not masked inside
         // "@Verkoopprijs1".
         var keywords = m_Keywords.OrderByDescending(k => k.Length).ToArray();
         for (var i = 0; i < keywords.Length; i += 1)
         {
-            // Each keyword is masked with zeros of the same length, so positions in f still match
+            // Each keyword is masked with zeros of the same length, so positions in masked still match
             // positions in the original formula.
-            f = f.Replace(keywords[i], new string('0', keywords[i].Length));
+            masked = masked.Replace(keywords[i], new string('0', keywords[i].Length));
         }
         var re = new Regex(@"^-*[0-9,\.\*\(\)\+\-\/\ ]+$");
-        result = m_KeywordsOK = re.IsMatch(f);
+        result = m_KeywordsOK = re.IsMatch(masked);
         if (!result)
         {
             // Starts at -2, so the very first invalid character begins a new run. A position is
             // recorded only where a run of invalid characters starts.
             var lastIndex = -2;
             string nonMatching = "";
-            for (var i = 0; i < f.Length; i += 1)
+            for (var i = 0; i < masked.Length; i += 1)
             {
-                if (!re.IsMatch(f[i].ToString()))
+                if (!re.IsMatch(masked[i].ToString()))
                 {
                     if (lastIndex != (i - 1))
                     {
                         m_NonMatchingCharPositions.Add(i);
                     }
-                    nonMatching += f[i];
+                    nonMatching += masked[i];
                     lastIndex = i;
                 }
                 else
@@ -178,10 +178,10 @@ public class FormuleValidatie
     public bool ValidateParameters()
     {
         bool result = false;
-        var fo = new FormuleBerekening(m_FormuleNL, m_Testparams);
+        var formuleBerekening = new FormuleBerekening(m_FormuleNL, m_Testparams);
         try
         {
-            fo.Calculate();
+            formuleBerekening.Calculate();
             result = m_EvalOK = true;
         }
         catch (Exception)
