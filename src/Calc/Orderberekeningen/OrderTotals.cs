@@ -285,7 +285,7 @@ public class OrderTotals
     public void SubtractAmountToeslag(string btwCode, string btwType, decimal btwPercentage, string fustbtwCode,
         string fustbtwType, decimal fustbtwPercentage)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         if (!String.IsNullOrEmpty(fustbtwCode))
         {
             if (_btwTotals.ContainsKey(fustbtwCode))
@@ -328,7 +328,7 @@ public class OrderTotals
     public void AddAmountToeslag(string btwCode, string btwType, decimal btwPercentage, string fustbtwCode,
         string fustbtwType, decimal fustbtwPercentage)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         if (!String.IsNullOrEmpty(fustbtwCode))
         {
             if (_btwTotals.ContainsKey(fustbtwCode))
@@ -368,7 +368,7 @@ public class OrderTotals
         string fustBtwCode, bool eenmaligFust, decimal zendKosten = 0)
 
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
         btwCode = btwCode?.Trim().PadLeft(3, ' ');
         fustBtwCode = fustBtwCode?.Trim().PadLeft(3, ' ');
         CalcLine(amount, aantal, korting, aantalFust, fustPrijs, btwPercentage, btwType, fustBtwPercentage, fustBtwType,
@@ -440,7 +440,7 @@ public class OrderTotals
         decimal btwPercentage, string btwType, string btwCode, decimal fustBtwPercentage, string fustBtwType,
         string fustBtwCode, bool eenmaligFust, decimal zendKosten = 0)
     {
-        BtwTotal btwTotal = null;
+        BtwTotal btwTotal;
 
         // The early return comes before CalcLine, so the Regel* values stay those of the previous
         // line.
@@ -501,12 +501,12 @@ public class OrderTotals
     private void CalcLine(decimal amount, decimal aantal, decimal korting, decimal aantalFust,
         decimal fustPrijs, decimal btwPercentage, string btwType, decimal fustBtwPercentage, string fustBtwType, decimal zendKosten = 0, bool btwtoeslagRde = false)
     {
-        decimal num = amount * aantal + zendKosten;
+        decimal bruto = amount * aantal + zendKosten;
         // Type "E" means the price excludes VAT; any other value is treated as VAT-inclusive and
         // the VAT is pulled out of the gross.
-        if (btwType == "E")
+        if (btwType == Core.sGlobals.BtwType_Exclusief)
         {
-            this.RegelBedragExBtwExKorting = Math.Round(num, 2, MidpointRounding.AwayFromZero);
+            this.RegelBedragExBtwExKorting = Math.Round(bruto, 2, MidpointRounding.AwayFromZero);
             this.RegelBedragKorting = this.RegelBedragExBtwExKorting * (korting / 100M);
             this.RegelBedragBtw = (this.RegelBedragExBtwExKorting - this.RegelBedragKorting) * (btwPercentage / 100M);
             this.RegelBedragFust = aantalFust * fustPrijs;
@@ -515,26 +515,26 @@ public class OrderTotals
         {
             if (_kortingInclusiefBtw)
             {
-                this.RegelBedragKorting = num * (korting / 100M);
+                this.RegelBedragKorting = bruto * (korting / 100M);
 
                 // Here the discount is taken off the VAT-inclusive gross before VAT is extracted.
                 // Example: gross 121, 10% discount, 21% VAT gives (121 - 12.10) / 121 * 21 = 18.9.
-                this.RegelBedragBtw = (num - this.RegelBedragKorting) / (100M + btwPercentage) * btwPercentage;
+                this.RegelBedragBtw = (bruto - this.RegelBedragKorting) / (100M + btwPercentage) * btwPercentage;
                 this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 5,
                     MidpointRounding.AwayFromZero);
 
-                this.RegelBedragExBtwExKorting = num - this.RegelBedragBtw;
+                this.RegelBedragExBtwExKorting = bruto - this.RegelBedragBtw;
             }
             else
             {
                 // Here VAT is extracted from the undiscounted gross and then scaled down by the
                 // discount below. Example: 121 at 21% gives 21.00 VAT, 100.00 ex VAT; a 10%
                 // discount then gives a discount of 10.00 and VAT of 18.90.
-                this.RegelBedragBtw = num / (100M + btwPercentage) * btwPercentage;
+                this.RegelBedragBtw = bruto / (100M + btwPercentage) * btwPercentage;
                 this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 2,
                     MidpointRounding.AwayFromZero);
 
-                this.RegelBedragExBtwExKorting = num - this.RegelBedragBtw;
+                this.RegelBedragExBtwExKorting = bruto - this.RegelBedragBtw;
                 this.RegelBedragKorting = this.RegelBedragExBtwExKorting * (korting / 100M);
                 this.RegelBedragKorting = Math.Round(this.RegelBedragKorting, 2,
                     MidpointRounding.AwayFromZero);
@@ -547,19 +547,19 @@ public class OrderTotals
         }
 
         this.RegelNettoPrijs = amount * (1M - korting / 100M);
-        this.RegelBedragGoederen = num;
+        this.RegelBedragGoederen = bruto;
         // An empty or null fustBtwType leaves RegelBedragFustBtw as it was from the previous line;
         // the 4-decimal rounding below still applies to it.
         if (fustBtwType != null && !fustBtwType.Equals(string.Empty))
             switch (fustBtwType)
             {
-                case "I":
+                case Core.sGlobals.BtwType_Inclusief:
                     // For inclusive crate prices, VAT is split out and the crate amount becomes
                     // net. Example: 12.10 at 21% gives 2.10 VAT and 10.00 net.
                     this.RegelBedragFustBtw = this.RegelBedragFust / (100M + fustBtwPercentage) * fustBtwPercentage;
                     this.RegelBedragFust -= this.RegelBedragFustBtw;
                     break;
-                case "E":
+                case Core.sGlobals.BtwType_Exclusief:
                     this.RegelBedragFustBtw = this.RegelBedragFust * (fustBtwPercentage / 100M);
                     break;
             }
@@ -568,7 +568,7 @@ public class OrderTotals
         // for inclusive ones, so inclusive lines keep more precision until they are totalled.
         this.RegelBedragBtw = Math.Round(this.RegelBedragBtw, 4, MidpointRounding.AwayFromZero);
         this.RegelBedragFustBtw = Math.Round(this.RegelBedragFustBtw, 4, MidpointRounding.AwayFromZero);
-        if (btwType == "E")
+        if (btwType == Core.sGlobals.BtwType_Exclusief)
         {
             this.RegelBedragExBtwExKorting = Math.Round(this.RegelBedragExBtwExKorting, 2,
                 MidpointRounding.AwayFromZero);
@@ -797,15 +797,15 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0M;
+            decimal commissie = 0M;
             if (this.PercentageFactuurCommissie == 0M)
-                return num;
+                return commissie;
 
             decimal basis = (this.TotaalBedragExBtwExKorting - this.TotaalBedragKorting);
 
-            num = basis *
+            commissie = basis *
                   (this.PercentageFactuurCommissie / 100M);
-            return num;
+            return commissie;
         }
     }
 
@@ -813,13 +813,13 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal pvs = 0.0M;
             if (this.PercentagePvs == 0.0M)
-                return num;
+                return pvs;
             decimal basis = (this.TotaalBedragExBtwExKorting - this.TotaalBedragKorting);
 
-            num = basis * (this.PercentagePvs / 100M);
-            return num;
+            pvs = basis * (this.PercentagePvs / 100M);
+            return pvs;
         }
     }
 
@@ -837,28 +837,27 @@ public class OrderTotals
     /// </summary>
     public decimal BtwGrondslag(string key)
     {
-        decimal num = this._btwTotals[key].BedragExBtwExKorting - this._btwTotals[key].BedragKorting;
+        decimal grondslag = this._btwTotals[key].BedragExBtwExKorting - this._btwTotals[key].BedragKorting;
         if (this.PercentageFactuurCommissie != 0M)
         {
-            decimal d = num * (this.PercentageFactuurCommissie / 100M);
-            num += Math.Round(d, 2, MidpointRounding.AwayFromZero);
+            decimal commissie = grondslag * (this.PercentageFactuurCommissie / 100M);
+            grondslag += Math.Round(commissie, 2, MidpointRounding.AwayFromZero);
         }
 
-        num += this._btwTotals[key].BedragHeffing.Sum();
-        num += this._btwTotals[key].BedragFustMeermalig;
-        num += this._btwTotals[key].BedragFustEenmalig;
-        num += this._btwTotals[key].BedragFustEenmaligVerrekening;
-        num += this._btwTotals[key].BedragFustretour;
-        num += this._btwTotals[key].BedragFusthuur;
-        num += this._btwTotals[key].BedragEtiketTotaal;
+        grondslag += this._btwTotals[key].BedragHeffing.Sum();
+        grondslag += this._btwTotals[key].BedragFustMeermalig;
+        grondslag += this._btwTotals[key].BedragFustEenmalig;
+        grondslag += this._btwTotals[key].BedragFustEenmaligVerrekening;
+        grondslag += this._btwTotals[key].BedragFustretour;
+        grondslag += this._btwTotals[key].BedragFusthuur;
+        grondslag += this._btwTotals[key].BedragEtiketTotaal;
 
-        return num;
+        return grondslag;
     }
 
     public decimal BtwBedrag(string key)
     {
-        decimal num = this.BtwGrondslag(key);
-        return num * (this._btwTotals[key].PercBtw / 100M);
+        return this.BtwGrondslag(key) * (this._btwTotals[key].PercBtw / 100M);
     }
 
     public decimal BtwBedragGoederen(string key)

@@ -79,7 +79,7 @@ public class FormuleBerekening
     /// </summary>
     public decimal Calculate()
     {
-        decimal dResult = 0;
+        decimal dResult;
 
         var nfi = new System.Globalization.NumberFormatInfo();
         // A fixed "." separator keeps the substituted numbers parseable whatever the current
@@ -108,8 +108,8 @@ public class FormuleBerekening
         }
         catch (Exception ex)
         {
-            string t = ex.InnerException?.Message ?? ex.Message + System.Environment.NewLine + "formule: " + s_evalString;
-            throw new InvalidOperationException(t, ex);
+            string message = ex.InnerException?.Message ?? ex.Message + System.Environment.NewLine + "formule: " + s_evalString;
+            throw new InvalidOperationException(message, ex);
         }
 
         return dResult;
