@@ -72,7 +72,7 @@ namespace DORNEFEN.Core
                 {
                     // Only the first byte of the tag value is read, which holds the orientation
                     // value 1 to 8 for a little-endian tag.
-                    angle = image.GetPropertyItem(0x0112).Value[0];
+                    angle = image.GetPropertyItem(orientationId).Value[0];
                 }
             }
             catch
