@@ -63,7 +63,7 @@ namespace DORNEFEN.Core
             const int orientationId = 274; // 0x0112
             // Defaults to orientation 1, which means no rotation, for when the tag is missing or
             // cannot be read.
-            int angle = 1;
+            int orientation = 1;
 
             try
             {
@@ -72,7 +72,7 @@ namespace DORNEFEN.Core
                 {
                     // Only the first byte of the tag value is read, which holds the orientation
                     // value 1 to 8 for a little-endian tag.
-                    angle = image.GetPropertyItem(orientationId).Value[0];
+                    orientation = image.GetPropertyItem(orientationId).Value[0];
                 }
             }
             catch
@@ -83,7 +83,7 @@ namespace DORNEFEN.Core
             {
                 Bitmap img = null;
 
-                var rotateFlipType = GetRotateFlipTypeByExifOrientationData(angle);
+                var rotateFlipType = GetRotateFlipTypeByExifOrientationData(orientation);
                 if (rotateFlipType != RotateFlipType.RotateNoneFlipNone)
                 {
                     image.RotateFlip(rotateFlipType);
