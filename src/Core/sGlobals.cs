@@ -767,7 +767,6 @@ namespace DORNEFEN.Core
         {
           // A '0' in the first position is left as it is and the walk ends. The string never gets
           // shorter, unlike strInc, which can make it longer.
-          doorgaan = false;
           break;
         }
         else if (tekens[i] == 'A' && i > 0)
