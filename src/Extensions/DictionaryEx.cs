@@ -21,7 +21,7 @@ namespace DORNEFEN.Extensions {
     public static bool GetWaarde<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key, out TValue value) {
       
       // A null key would make TryGetValue throw, so it is reported as not found.
-      if ((object)key == null) {
+      if (key == null) {
         value = default(TValue);
         return false;
       }

@@ -32,16 +32,16 @@ namespace DORNEFEN.Extensions {
         case RoundingDirection.Round:
           // Math.Round on a decimal rounds halves to even, so 7.5 minutes on a 15-minute interval
           // becomes 0, and 22.5 becomes 30.
-          newMinute = (int)(Math.Round((decimal)currentMinutes / roundInterval) * roundInterval);
+          newMinute = (int)(Math.Round(currentMinutes / roundInterval) * roundInterval);
           break;
 
         case RoundingDirection.RoundDown:
-          newMinute = (int)(Math.Truncate((decimal)currentMinutes / roundInterval) * roundInterval);
+          newMinute = (int)(Math.Truncate(currentMinutes / roundInterval) * roundInterval);
           break;
 
         case RoundingDirection.RoundUp:
           // Ceiling can give 60, which rolls into the next hour when added.
-          newMinute = (int)(Math.Ceiling((decimal)currentMinutes / roundInterval) * roundInterval);
+          newMinute = (int)(Math.Ceiling(currentMinutes / roundInterval) * roundInterval);
           break;
 
         default:

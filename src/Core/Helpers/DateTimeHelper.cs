@@ -106,7 +106,7 @@ public static class DateTimeHelper
 
         for (int index2 = 0; index2 < date.Length; ++index2)
         {
-            if (dateArray[index1] == (char)separatorChar)
+            if (dateArray[index1] == separatorChar)
                 ++index1;
             dateArray[index1++] = charDateArray[index2];
         }

@@ -39,7 +39,7 @@ namespace OBRETIX.Renmerex.Helpers
 					{
 						int CharNumValue;
                         if (Char.IsLetter(character))
-                            CharNumValue = (int)character - A_Asc;
+                            CharNumValue = character - A_Asc;
                         else
 							CharNumValue = int.Parse(character.ToString());
 
