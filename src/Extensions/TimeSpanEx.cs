@@ -25,7 +25,7 @@ namespace DORNEFEN.Extensions {
         return time;
       }
 
-      int newMinute = 0;
+      int newMinute;
 
       switch (direction) {
 

@@ -10,7 +10,7 @@ public static class DateTimeHelper
 {
     public static bool CompleteDate(string date, DateTime currentDate, string pattern, out DateTime dateTime)
     {
-        string completedDate = "";
+        string completedDate;
         if (CompleteDateString(date, currentDate, pattern, out completedDate))
         {
             return DateTime.TryParseExact(completedDate, pattern, null, DateTimeStyles.None, out dateTime);
@@ -75,7 +75,7 @@ public static class DateTimeHelper
 	}
     public static bool CompleteTime(string time, out DateTime completedTime)
     {
-        string completedTimeString="";
+        string completedTimeString;
         if (CompleteTimeString(time, out completedTimeString))
         {
             string completedTime2 = $"{DateTime.MinValue.Year.ToString("0000")}-{DateTime.MinValue.Month.ToString("00")}-{DateTime.MinValue.Day.ToString("00")} {completedTimeString}";

@@ -15,7 +15,7 @@ public class Ean13
     private static int CalcParity(string value)
     {
         int sum = 0;
-        int result = 0;
+        int result;
         int[] ar = new int[] { 1, 3, 1, 3, 1, 3, 1, 3, 1, 3, 1, 3 };
         for (int i = 0; i < 12; i++)
         {

@@ -11,7 +11,7 @@ public static class GetVariables
 		posStart++;
 
 		var strVarTemp = string.Empty;
-		var found = false;
+		bool found;
 		while (posStart != -1 && posStart < formule.Length) {
 			var c = formule[posStart];
 			posStart++;
