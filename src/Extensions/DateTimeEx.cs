@@ -82,7 +82,6 @@ namespace DORNEFEN.Extensions {
       // Day of the year of the first Monday; if 1 January is a Thursday (4), the first Monday is 8
       // - 4 = 4 January.
       var eersteMaandag1 = 8 - jan1WeekVanDag;
-			var eersteMaandag2 = 8 - dec31WeekVanDag;
 
 			// A year that starts or ends on a Thursday has a week 53, so numbers above 52 are then
 			// kept.

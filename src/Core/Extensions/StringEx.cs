@@ -293,7 +293,7 @@ public static class StringEx
         if (string.IsNullOrEmpty(value) || value.Length != 13)
             return false;
 
-        if (long.TryParse(value, out long d))
+        if (long.TryParse(value, out _))
         {
             return true;
         }

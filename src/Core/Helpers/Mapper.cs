@@ -127,15 +127,13 @@ public class Mapper<TEntity> where TEntity : class, new()
 			}	
 		}
 		else if (prop.PropertyType == typeof(decimal)||prop.PropertyType == typeof(decimal?)) {
-			decimal dec;
-			var isDec = decimal.TryParse(value.ToString(), out dec);
+			var isDec = decimal.TryParse(value.ToString(), out _);
 
 			// Text that is not a number leaves the property unchanged instead of throwing.
 			if (isDec) prop.SetValue(entity, decimal.Parse(value.ToString()));
 		}
 		else if (prop.PropertyType == typeof(double)||prop.PropertyType == typeof(double?)) {
-			double dbl;
-			var isD = double.TryParse(value.ToString(), out dbl);
+			var isD = double.TryParse(value.ToString(), out _);
 
 			if (isD) prop.SetValue(entity, double.Parse(value.ToString()));
 		}
