@@ -88,8 +88,7 @@ namespace DORNEFEN.Extensions {
 			if (jan1WeekVanDag == 4 || dec31WeekVanDag == 4) heeftVreemdeWeek = true;
 
 			// Whole weeks counted from the first Monday; days before it give 0 or less.
-			var huidigePosities = (int) Math.Ceiling((doy - eersteMaandag1) / 7.0);
-			var weekNumber = huidigePosities;
+			var weekNumber = (int) Math.Ceiling((doy - eersteMaandag1) / 7.0);
 
 			// When 1 January falls Monday to Thursday, the partial week before the first Monday
 			// counts as week 1.

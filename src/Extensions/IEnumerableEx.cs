@@ -15,8 +15,7 @@ namespace DORNEFEN.Extensions {
 
     public static IEnumerable<T> OrderByMember<T,TKey>(this IEnumerable<T> coll, Func<T,TKey> keySelector){
       // Sorts the keys with AlphanumComparator instead of the default comparer.
-      var orderedCollection = coll.OrderBy(keySelector, new AlphanumComparator<TKey>());
-      return orderedCollection;
+      return coll.OrderBy(keySelector, new AlphanumComparator<TKey>());
     }
 
 

@@ -29,8 +29,7 @@ public static class ObjectEx
     {
         // Only DBNull maps to null. A plain null is not DBNull, so it falls through to NaarDecimal
         // and gives 0.
-        decimal? result = (input is DBNull) ? null : input.NaarDecimal();
-        return result;
+        return (input is DBNull) ? null : input.NaarDecimal();
     }
 
     public static double NaarDouble(this object value, double standaard = 0)
