@@ -71,9 +71,9 @@ public class FastFileInfo
 		Name = findData.cFileName;
 		AlternateName = findData.cAlternateFileName;
 		FullName = Path.Combine(dir, findData.cFileName);
-		string d = dir;
-		if (Path.GetFileName(d) == "thumbs") d = Path.GetDirectoryName(d);
-		if (d != initialDir) SubMap = Path.GetFileName(d);
+		string folder = dir;
+		if (Path.GetFileName(folder) == "thumbs") folder = Path.GetDirectoryName(folder);
+		if (folder != initialDir) SubMap = Path.GetFileName(folder);
 	}
 
 	private class FileEnumerable(string path, string filter, SearchOption searchOption, IFolderFilter folderFilter) : IEnumerable<FastFileInfo>
@@ -134,19 +134,19 @@ public class FastFileInfo
 			var files = EnumerateFiles(path, pattern, searchOption, folderFilter);
 			if (hashtable == null) fileList.AddRange(files);
 			else {
-				using var fum = files.GetEnumerator();
+				using var enumerator = files.GetEnumerator();
 				// The first pattern fills the table without lookups because nothing can be a
 				// duplicate yet.
 				if (hashtable.Count == 0) {
-					while (fum.MoveNext()) {
-						var item = fum.Current;
+					while (enumerator.MoveNext()) {
+						var item = enumerator.Current;
 						fileList.Add(item);
 						hashtable[item.FullName] = item;
 					}
 				}
 				else {
-					while (fum.MoveNext()) {
-						var item = fum.Current;
+					while (enumerator.MoveNext()) {
+						var item = enumerator.Current;
 						if (!hashtable.Contains(item.FullName)) {
 							fileList.Add(item);
 							hashtable[item.FullName] = item;
@@ -347,8 +347,8 @@ public class FastFileInfo
 					currentPaths = queue.Dequeue();
 					currentPathIndex = 0;
 				}
-				var s = currentPaths[currentPathIndex];
-				InitFolder(s);
+				var nextFolder = currentPaths[currentPathIndex];
+				InitFolder(nextFolder);
 			}
 		}
 
@@ -357,11 +357,11 @@ public class FastFileInfo
 			// is opened.
 			if (hndFile != null) hndFile.Dispose();
 			new FileIOPermission(FileIOPermissionAccess.PathDiscovery, folder).Demand();
-			string s = Path.Combine(folder, searchFilter);
+			string searchPath = Path.Combine(folder, searchFilter);
 			if (useEx)
-				hndFile = FindFirstFileEx(s, infoLevel, findData, searchScope, null, additionalFlags);
+				hndFile = FindFirstFileEx(searchPath, infoLevel, findData, searchScope, null, additionalFlags);
 			else
-				hndFile = FindFirstFile(s, findData);
+				hndFile = FindFirstFile(searchPath, findData);
 
 			currentFolder = folder;
 			advanceNext = false;
