@@ -78,8 +78,8 @@ public static class DateTimeHelper
         string completedTimeString;
         if (CompleteTimeString(time, out completedTimeString))
         {
-            string completedTime2 = $"{DateTime.MinValue.Year.ToString("0000")}-{DateTime.MinValue.Month.ToString("00")}-{DateTime.MinValue.Day.ToString("00")} {completedTimeString}";
-            return DateTime.TryParseExact(completedTime2, "yyyy-MM-dd HH:mm", null, DateTimeStyles.None, out completedTime);
+            string completedDateTime = $"{DateTime.MinValue.Year.ToString("0000")}-{DateTime.MinValue.Month.ToString("00")}-{DateTime.MinValue.Day.ToString("00")} {completedTimeString}";
+            return DateTime.TryParseExact(completedDateTime, "yyyy-MM-dd HH:mm", null, DateTimeStyles.None, out completedTime);
         }
         else
         {
@@ -102,13 +102,13 @@ public static class DateTimeHelper
         char separatorChar = separator.ToCharArray()[0];
         date = date.Replace(separator, string.Empty);
         char[] charDateArray = date.ToArray();
-        int index1 = 0;
+        int arrayIndex = 0;
 
-        for (int index2 = 0; index2 < date.Length; ++index2)
+        for (int dateIndex = 0; dateIndex < date.Length; ++dateIndex)
         {
-            if (dateArray[index1] == separatorChar)
-                ++index1;
-            dateArray[index1++] = charDateArray[index2];
+            if (dateArray[arrayIndex] == separatorChar)
+                ++arrayIndex;
+            dateArray[arrayIndex++] = charDateArray[dateIndex];
         }
 
         return dateArray;
