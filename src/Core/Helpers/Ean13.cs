@@ -16,10 +16,10 @@ public class Ean13
     {
         int sum = 0;
         int result;
-        int[] ar = new int[] { 1, 3, 1, 3, 1, 3, 1, 3, 1, 3, 1, 3 };
+        int[] weights = new int[] { 1, 3, 1, 3, 1, 3, 1, 3, 1, 3, 1, 3 };
         for (int i = 0; i < 12; i++)
         {
-            sum += Convert.ToInt32(value[i].ToString()) * ar[i];
+            sum += Convert.ToInt32(value[i].ToString()) * weights[i];
         }
 
         result = 10 - (sum % 10);

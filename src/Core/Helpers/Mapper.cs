@@ -36,9 +36,9 @@ public class Mapper<TEntity> where TEntity : class, new()
 
 		foreach (var mapping in mappings) {
 			try {
-				var obj = entity.GetType().GetProperty(mapping.Key).GetValue(entity);
-				if (obj != null) {
-					ParsePrimitive(mapping.Value, result, obj);
+				var value = entity.GetType().GetProperty(mapping.Key).GetValue(entity);
+				if (value != null) {
+					ParsePrimitive(mapping.Value, result, value);
 				}
 			}
 			catch (Exception) { }
