@@ -169,7 +169,7 @@ public static class ObjectEx
         }
         catch (Exception ex)
         {
-            string stub = ex.Message;
+            string fout = ex.Message;
             return defaultValue;
         }
 
@@ -230,7 +230,7 @@ public static class ObjectEx
         }
         catch (Exception ex)
         {
-            string stub = ex.Message;
+            string fout = ex.Message;
 
             return false!;
         }

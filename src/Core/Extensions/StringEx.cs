@@ -122,19 +122,19 @@ public static class StringEx
 
         // The end marker used is the first entry in the end array that occurs anywhere in the
         // text, not the one nearest the segment.
-        int e = -1;
+        int eind = -1;
         int n = 0;
-        while (e == -1 && n < end.Length)
+        while (eind == -1 && n < end.Length)
         {
-            e = tekst.IndexOf(end[n]);
+            eind = tekst.IndexOf(end[n]);
             n++;
         }
-        if (e == -1)
+        if (eind == -1)
             return result;
 
         // The end marker must occur after the first segment, otherwise the length is negative and
         // Substring throws.
-        tekst = tekst.Substring(tekst.IndexOf(segment), e - tekst.IndexOf(segment));
+        tekst = tekst.Substring(tekst.IndexOf(segment), eind - tekst.IndexOf(segment));
 
         return GetSegments(tekst, segment);
     }
