@@ -232,7 +232,7 @@ public static class ObjectEx
         {
             string fout = ex.Message;
 
-            return false!;
+            return false;
         }
     }
 }
