@@ -204,7 +204,7 @@ public static class DateTimeHelper
             || DateTime.Equals(datum, kerstmis2)
             || DateTime.Equals(datum, koningsdag)
             || (isLustrum == true && DateTime.Equals(datum, bevrijdingsdag))
-            || date.DayOfWeek == 0
+            || date.DayOfWeek == DayOfWeek.Sunday
             );
 	}
 
