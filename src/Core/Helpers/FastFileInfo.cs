@@ -302,7 +302,7 @@ public class FastFileInfo
 						if (usePendingFolders) {
 							var fileName = findData.cFileName;
 							// True for every name except "." and "..", so ".git" is still kept.
-							if ((fileName[0] != '.' || (fileName.Length != 1 && (fileName[1] != '.' || !(fileName.Length == 2)))))
+							if ((fileName[0] != '.' || (fileName.Length != 1 && (fileName[1] != '.' || fileName.Length != 2))))
 								if (folderFilter == null || folderFilter.SearchFolder(new FastFileInfo(currentFolder, findData, initialFolder)))
 									pendingFolders.Add(Path.Combine(currentFolder, fileName));
 						}
@@ -322,7 +322,7 @@ public class FastFileInfo
 						while (true) {
 							if ((findData.dwFileAttributes & FileAttributes.Directory) == FileAttributes.Directory) {
 								var fileName = findData.cFileName;
-								if ((fileName[0] != '.' || (fileName.Length != 1 && (fileName[1] != '.' || !(fileName.Length == 2)))))
+								if ((fileName[0] != '.' || (fileName.Length != 1 && (fileName[1] != '.' || fileName.Length != 2))))
 									if (folderFilter == null || folderFilter.SearchFolder(new FastFileInfo(currentFolder, findData, initialFolder))) pendingFolders.Add(Path.Combine(currentFolder, fileName));
 							}
 							if (!FindNextFile(fh, findData))
