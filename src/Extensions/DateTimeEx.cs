@@ -82,15 +82,13 @@ namespace DORNEFEN.Extensions {
       // Day of the year of the first Monday; if 1 January is a Thursday (4), the first Monday is 8
       // - 4 = 4 January.
       var eersteMaandag1 = 8 - jan1WeekVanDag;
-			var eersteMaandag2 = 8 - dec31WeekVanDag;
 
 			// A year that starts or ends on a Thursday has a week 53, so numbers above 52 are then
 			// kept.
 			if (jan1WeekVanDag == 4 || dec31WeekVanDag == 4) heeftVreemdeWeek = true;
 
 			// Whole weeks counted from the first Monday; days before it give 0 or less.
-			var huidigePosities = (int) Math.Ceiling((doy - eersteMaandag1) / 7.0);
-			var weekNumber = huidigePosities;
+			var weekNumber = (int) Math.Ceiling((doy - eersteMaandag1) / 7.0);
 
 			// When 1 January falls Monday to Thursday, the partial week before the first Monday
 			// counts as week 1.

@@ -15,11 +15,11 @@ public class Ean13
     private static int CalcParity(string value)
     {
         int sum = 0;
-        int result = 0;
-        int[] ar = new int[] { 1, 3, 1, 3, 1, 3, 1, 3, 1, 3, 1, 3 };
+        int result;
+        int[] weights = new int[] { 1, 3, 1, 3, 1, 3, 1, 3, 1, 3, 1, 3 };
         for (int i = 0; i < 12; i++)
         {
-            sum += Convert.ToInt32(value[i].ToString()) * ar[i];
+            sum += Convert.ToInt32(value[i].ToString()) * weights[i];
         }
 
         result = 10 - (sum % 10);
