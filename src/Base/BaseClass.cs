@@ -183,7 +183,7 @@ namespace DORNEFEN.Base
         /// <summary>
         /// Reads a setting for one company; "001" is used when no company code is given.
         /// </summary>
-        public string LeesParameter(string instelling, string bedrijfscode = "001")
+        public string LeesParameter(string instelling, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             using (DORNEFEN.Data.SqlDB DB = NewDb())
             {
@@ -191,7 +191,7 @@ namespace DORNEFEN.Base
             }
         }
 
-        public void SchrijfParameter(string instelling, string waarde, string bedrijfscode = "001")
+        public void SchrijfParameter(string instelling, string waarde, string bedrijfscode = sGlobals.HoofdBedrijfscode)
         {
             using (DORNEFEN.Data.SqlDB DB = NewDb())
             {
