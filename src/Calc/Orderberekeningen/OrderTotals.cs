@@ -641,10 +641,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragExBtwExKorting;
-            return num;
+                totaal += this._btwTotals[index].BedragExBtwExKorting;
+            return totaal;
         }
     }
 
@@ -652,10 +652,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragGoederenBruto;
-            return num;
+                totaal += this._btwTotals[index].BedragGoederenBruto;
+            return totaal;
         }
     }
 
@@ -688,10 +688,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragKorting;
-            return num;
+                totaal += this._btwTotals[index].BedragKorting;
+            return totaal;
         }
     }
 
@@ -702,16 +702,16 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
             {
-                num += this._btwTotals[index].BedragFustMeermalig;
-                num += this._btwTotals[index].BedragFustEenmalig;
-                num += this._btwTotals[index].BedragFustretour;
-                num += this._btwTotals[index].BedragFustEenmaligVerrekening;
+                totaal += this._btwTotals[index].BedragFustMeermalig;
+                totaal += this._btwTotals[index].BedragFustEenmalig;
+                totaal += this._btwTotals[index].BedragFustretour;
+                totaal += this._btwTotals[index].BedragFustEenmaligVerrekening;
             }
 
-            return num;
+            return totaal;
         }
     }
 
@@ -719,14 +719,14 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
             {
-                num += this._btwTotals[index].BedragFustMeermalig;
-                num += this._btwTotals[index].BedragFustretour;
+                totaal += this._btwTotals[index].BedragFustMeermalig;
+                totaal += this._btwTotals[index].BedragFustretour;
             }
 
-            return num;
+            return totaal;
         }
     }
 
@@ -734,10 +734,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragFustEenmalig;
-            return num;
+                totaal += this._btwTotals[index].BedragFustEenmalig;
+            return totaal;
         }
     }
 
@@ -745,10 +745,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragFustEenmaligVerrekening;
-            return num;
+                totaal += this._btwTotals[index].BedragFustEenmaligVerrekening;
+            return totaal;
         }
     }
 
@@ -756,10 +756,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragFustMeermalig;
-            return num;
+                totaal += this._btwTotals[index].BedragFustMeermalig;
+            return totaal;
         }
     }
 
@@ -767,10 +767,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragFustretour;
-            return num;
+                totaal += this._btwTotals[index].BedragFustretour;
+            return totaal;
         }
     }
 
@@ -870,10 +870,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragFusthuur;
-            return num;
+                totaal += this._btwTotals[index].BedragFusthuur;
+            return totaal;
         }
     }
 
@@ -984,10 +984,10 @@ public class OrderTotals
     {
         get
         {
-            decimal num = 0.0M;
+            decimal totaal = 0.0M;
             for (int index = 0; index < this._btwTotals.Count; ++index)
-                num += this._btwTotals[index].BedragEtiketTotaal;
-            return num;
+                totaal += this._btwTotals[index].BedragEtiketTotaal;
+            return totaal;
         }
     }
 }
