@@ -70,12 +70,12 @@ namespace DORNEFEN.Core.Helpers
                             // Read the decrypted bytes from the decrypting stream 
                             // and place them in a string.
                             byte[] bytes = new byte[encText.Length];
-                            int start = csDecrypt.Read(bytes, 0, bytes.Length);
+                            int read = csDecrypt.Read(bytes, 0, bytes.Length);
                             int counter = 0;
-                            while (start > 0)
+                            while (read > 0)
                             {
-                                counter += start;
-                                start = csDecrypt.Read(bytes, counter, bytes.Length - counter);
+                                counter += read;
+                                read = csDecrypt.Read(bytes, counter, bytes.Length - counter);
                             }
                             msDecrypt.Flush();
                             csDecrypt.Flush();
